@@ -1,0 +1,9 @@
+namespace fenrator.Services;
+
+public interface IDeviceStorageService
+{
+    /// <summary>
+    /// The result is in kilobytes, not bytes.
+    /// </summary>
+    double GetRemainingStorageSpaceKB();
+}
