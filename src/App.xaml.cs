@@ -35,6 +35,7 @@ using Serilog;
 using Serilog.Configuration;
 using Serilog.Core;
 using Serilog.Events;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace fenrator;
 
@@ -108,7 +109,7 @@ public partial class App
 
     public static string CompanyName { get; set;}
 
-    public static new App Current => Application.Current as App;
+    public static new App Current => Microsoft.Maui.Controls.Application.Current as App;
 
     public static RBDatabase Database
     {

@@ -356,7 +356,7 @@ public partial class ChecklistPage : ContentPage
                 // again when setting GOOD clears the defect flag.
                 footer.IsVisible = entry.CheckboxDefect;
 
-                if (DeviceInfo.Current.Platform == DevicePlatform.iOS)
+                if (Microsoft.Maui.Devices.DeviceInfo.Current.Platform == DevicePlatform.iOS)
                 {
                     // On iOS the row is asked to re-measure so the cell height changes when the
                     // editor shows or hides.

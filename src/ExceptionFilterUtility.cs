@@ -43,7 +43,7 @@ public static class ExceptionFilterUtility
     }
 
     //return true to catch (ignore) this exception
-    public static bool LogAndCatch(Exception ex)
+    public static bool LogAndCatch(this Exception ex)
     {
         return ExecuteAndCatch(() =>
         {
@@ -51,7 +51,7 @@ public static class ExceptionFilterUtility
         });
     }
 
-    public static bool LogDetailAndCatch(Exception ex)
+    public static bool LogDetailAndCatch(this Exception ex)
     {
         // The async lambda becomes async void: the filter returns before the detail logging
         // completes, and its exceptions do not reach this caller.

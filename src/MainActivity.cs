@@ -3,6 +3,7 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 using MauiIcons.Core;
@@ -239,10 +240,10 @@ namespace fenrator
                 App.OnUnhandledException(exception);
                 var time = DateTime.UtcNow;
                 var stackTrace = exception.ToString();
-                var filePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "fenrator.unhandledexception.log");
+                var filePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "fenrator.unhandledexception.log");
                 var errorMessage = $"Time: {time}\r\nError: Unhandled Exception\r\n{stackTrace}";
 
-                System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
+                System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments));
                 // WriteAllText overwrites the file, so only the most recent crash is kept.
                 System.IO.File.WriteAllText(filePath, errorMessage);
                 Serilog.Log.Fatal(errorMessage);

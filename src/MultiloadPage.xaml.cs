@@ -17,7 +17,7 @@ public partial class MultiloadPage : ContentPage
             BindingContext = this.viewModel;
             this.SubmitButton.Clicked += OnSubmitButtonClicked;
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
@@ -45,7 +45,7 @@ public partial class MultiloadPage : ContentPage
             // entry.
             await ShowSignaturePageAsync(multiloadEntryViewModel, multiloadEntryViewModel != null);
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
@@ -79,7 +79,7 @@ public partial class MultiloadPage : ContentPage
 
             base.OnSizeAllocated(width, height);
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
@@ -115,7 +115,7 @@ public partial class MultiloadPage : ContentPage
                 SubmitButton.IsEnabled = true;
             }
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
@@ -149,7 +149,7 @@ public partial class MultiloadPage : ContentPage
             if (viewModel.AllOnboard && entry.Selected == false)
                 viewModel.AllOnboard = false;
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
@@ -169,7 +169,7 @@ public partial class MultiloadPage : ContentPage
             foreach (var entryVm in viewModel.Entries)
                 entryVm.Selected = selected;
         }
-        catch (Exception ex) when (Utilities.ExceptionFilterUtility.LogAndCatch(ex))
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }

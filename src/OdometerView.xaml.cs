@@ -52,7 +52,7 @@ namespace fenrator
                     };
                     // Tablets get wider 30-unit tiles. Any other idiom keeps the 20-unit defaults
                     // set above.
-                    switch (DeviceInfo.Idiom)
+                    switch (Microsoft.Maui.Devices.DeviceInfo.Idiom)
                     {
                         case var value when value == DeviceIdiom.Phone:
                             box.FontSize = 20;

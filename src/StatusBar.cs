@@ -10,7 +10,7 @@ using AndroidX.Core.Content;
 
 using fenrator.Models;
 using fenrator.PlatformSpecificInterfaces;
-using fenrator.ViewModels.Colors;
+using static fenrator.ViewModels.Colors;
 
 
 namespace fenrator
@@ -55,7 +55,7 @@ namespace fenrator
                     messageBody.Append($"Your {variance.FromattedPickUpTime} pickup has changed!");
                 }
 
-                var intent = new Intent(Application.Context, typeof(MainActivity));
+                var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
                 // ClearTop with SingleTop reuses a running MainActivity instead of stacking a new
                 // one on each tap.
                 intent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
@@ -66,7 +66,7 @@ namespace fenrator
                 }
                 // Request code 0 with UpdateCurrent means every notification shares one pending
                 // intent, and a tap opens the trip from the latest notification.
-                var pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+                var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 NotificationCompat.Builder builder;
                 if ((int)Build.VERSION.SdkInt >= 25)

@@ -1,4 +1,3 @@
-using DriverApp.Maui.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 
@@ -10,10 +9,4 @@ namespace fenrator;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class TripDetailsView : ContentView
 {
-	/// <summary>
-	/// XAML markup and DataTemplates need a public parameterless constructor to create this view.
-	/// </summary>
-	public TripDetailsView()
-	{
-	}
 }

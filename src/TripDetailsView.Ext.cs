@@ -25,7 +25,6 @@ using UpdateMode = Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.Upd
 
 namespace fenrator
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class TripDetailsView : ContentView
     {
         /// <summary>
@@ -65,6 +64,9 @@ namespace fenrator
             get => Root.BindingContext as TripDetailsViewModel ?? new TripDetailsViewModel(new Trip());
         }
 
+        /// <summary>
+        /// XAML markup and DataTemplates need a public parameterless constructor to create this view.
+        /// </summary>
         public TripDetailsView()
         {
             try
@@ -284,7 +286,7 @@ namespace fenrator
                 return;
             }
 
-            if (DeviceInfo.Idiom == DeviceIdiom.Phone || DeviceInfo.Idiom == DeviceIdiom.Tablet)
+            if (Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Phone || Microsoft.Maui.Devices.DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
                 // A +1 country code is always prefixed, so 5551234567 dials tel:+15551234567. Any
                 // other idiom does not dial.

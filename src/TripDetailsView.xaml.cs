@@ -5,8 +5,6 @@ namespace fenrator;
 
 public partial class TripDetailsView : ContentView
 {
-    private TripDetailsViewModel ViewModel { get; }
-
     /// <summary>
     /// Matches a list entry to the trip shown here by model ID only.
     /// </summary>

@@ -6,7 +6,6 @@ using Microsoft.Maui.Controls.Xaml;
 #nullable disable
 namespace fenrator
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TripListView : ContentView
     {
         private sealed partial class gg

@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Maui.Controls;
+using static fenrator.ExceptionFilterUtility;
 
 namespace fenrator.Extensions
 {

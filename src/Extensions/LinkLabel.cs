@@ -1,5 +1,7 @@
 using System;
 using fenrator.ViewModels;
+using static fenrator.ExceptionFilterUtility;
+using Colors = fenrator.ViewModels.Colors;
 
 namespace fenrator.Extensions
 {

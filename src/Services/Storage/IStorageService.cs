@@ -5,6 +5,7 @@ using SQLite;
 using System.Linq.Expressions;
 using File = System.IO.File;
 using Path = System.IO.Path;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace fenrator.Services.Storage;
 

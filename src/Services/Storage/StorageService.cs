@@ -6,6 +6,7 @@ using fenrator.Helpers;
 using fenrator.Models;
 using Newtonsoft.Json;
 using Serilog;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace fenrator.Services.Storage;
 
