@@ -21,6 +21,10 @@ public partial class ChecklistPage : ContentPage
     private bool odometerComplete;
 
 
+    public ChecklistPage(VehicleChecklistType vehicleChecklistType) : this(vehicleChecklistType, null)
+    {
+    }
+
     public ChecklistPage(VehicleChecklistType vehicleChecklistType, Checklist checklist)
 	{
         try

@@ -22,6 +22,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DeviceInfo = fenrator.Models.DeviceInfo;
+using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 #endregion using
 

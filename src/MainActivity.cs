@@ -13,7 +13,6 @@ using Microsoft.Maui.ApplicationModel;
 using Plugin.Maui.Audio;
 using fenrator.Constants;
 using fenrator.Models;
-using fenrator.Platforms.Android;
 using fenrator.Services;
 using fenrator.Services.Device;
 using fenrator.Services.Navigation;
@@ -181,7 +180,7 @@ namespace fenrator
                 else if (!string.IsNullOrEmpty(App.Current.Company?.Code))
                 {
                     // The PinPad login mode gets the alternate driver selection page.
-                    navigationService.NavigateToContentPage(App.Current.Company?.LoginMode == CompanyLoginMode.PinPad ? SelectDriverPageAlternate.GetInstance() : SelectDriverPage.GetInstance());
+                    navigationService.NavigateToContentPage(App.Current.Company?.LoginMode == CompanyLoginModeValue.UseAlternateGrid ? SelectDriverPageAlternate.GetInstance() : SelectDriverPage.GetInstance());
                 }
                 // onboarding
                 else

@@ -12,12 +12,46 @@ using Serilog;
 using fenrator.Services;
 using System.Runtime.ExceptionServices;
 using Microsoft.Maui.Hosting;
+using CommunityToolkit.Maui.Markup;
+using Microsoft.Maui.Controls.Foldable;
 
 namespace fenrator;
 
 public static class MauiProgram
 {
     public static bool IsDebug => false;
+
+    /// <summary>
+    /// Builds the app with its packages, fonts, background jobs and services, then the platform's
+    /// own services, and makes the built services what DependencyService hands out.
+    /// </summary>
+    public static MauiApp CreateMauiApp(Action<MauiAppBuilder> platformServices)
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
+            .UseMauiCommunityToolkitMarkup()
+            .UseSkiaSharp()
+            .UseFoldable()
+            .UseShiny()
+            .RegisterShinyServices()
+            .RegisterShinyJobs()
+            .ConfigureFonts(fonts =>
+            {
+                foreach (var font in new[] { "Montserrat-Regular", "Montserrat-Light", "Montserrat-Medium", "Montserrat-SemiBold", "Montserrat-Bold", "RobotoMono-Regular", "RobotoMono-Medium", "FontAwesome-Regular" })
+                {
+                    fonts.AddFont(font + ".ttf", font);
+                }
+            });
+        builder.Services.AddGps<BackgroundLocationDelegate>();
+        builder.Services.AddSingleton<IDeviceStorageService, DeviceStorageService>();
+        platformServices(builder);
+
+        var app = builder.Build();
+        DependencyService.ServiceProvider = app.Services;
+        return app;
+    }
 
     /// <summary>
     /// Background state services are singletons so the jobs and the UI share the same instances.

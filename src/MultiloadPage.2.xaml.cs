@@ -19,7 +19,7 @@ public partial class MultiloadPage : ContentPage
             return;
 
         var otherBundleTripIds = viewModel?.Entries?.Select(x => x.Trip?.ID);
-        var signaturePage = new TripSignaturePage(SignatureType.DriverSignature, null, trip.ID, otherBundleTripIds, trip.SignatureMode, trip.HasClientSignature, viewModel.ColocatedTrips.All(t => t.HasDriverSignature), false, clientOnlyMode, !clientOnlyMode, trip.DriverAttestationMessage);
+        var signaturePage = new TripSignaturePage(SignatureType.TripAttestation, null, trip.ID, otherBundleTripIds, trip.SignatureMode, trip.HasClientSignature, viewModel.ColocatedTrips.All(t => t.HasDriverSignature), false, clientOnlyMode, !clientOnlyMode, trip.DriverAttestationMessage);
 
         // Continuations run asynchronously so the rest of this method does not run inline inside
         // the Disappearing event.

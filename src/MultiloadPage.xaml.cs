@@ -43,22 +43,13 @@ public partial class MultiloadPage : ContentPage
             var multiloadEntryViewModel = button.BindingContext as MultiloadEntryViewModel;
             // A null binding context shows nothing, so the true flag only applies when there is an
             // entry.
-            await ShowSignaturePageAsync(multiloadEntryViewModel, multiloadEntryViewModel != null);
+            await OpenSignatureCaptureAsync(multiloadEntryViewModel, multiloadEntryViewModel != null);
         }
         catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
 
         }
 
-    }
-
-    private async Task ShowSignaturePageAsync(MultiloadEntryViewModel multiloadEntryViewModel, bool clientOnlyMode)
-    {
-        if (multiloadEntryViewModel != null)
-        {
-            var signaturePage = new SignaturePage(multiloadEntryViewModel, clientOnlyMode: clientOnlyMode);
-            await Navigation.PushModalAsync(signaturePage);
-        }
     }
 
     /// <summary>

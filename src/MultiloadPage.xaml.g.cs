@@ -7,6 +7,10 @@ namespace fenrator {
     using fenrator.Modules;
 
     public partial class MultiloadPage : ContentPage {
+        private Label BackLabel;
+        private Label chkAllOnboard;
+        private CollectionView MultiloadEntriesListView;
+        private Button SubmitButton;
 
         [MemberNotNull("BackLabel")]
         [MemberNotNull("chkAllOnboard")]
@@ -170,8 +174,7 @@ namespace fenrator {
             MultiloadEntriesListView.SetBinding(ItemsView.ItemsSourceProperty, new Binding("Entries"));
             MultiloadEntriesListView.Margin = new Thickness(0, 4);
             MultiloadEntriesListView.VerticalOptions = LayoutOptions.FillAndExpand;
-            var entryTemplate = new EntryTemplate { root = this };
-            MultiloadEntriesListView.ItemTemplate = new DataTemplate(entryTemplate.LoadDataTemplate);
+            MultiloadEntriesListView.ItemTemplate = LoadDataTemplate();
             contentGrid.Children.Add(MultiloadEntriesListView);
             rootGrid.Children.Add(contentGrid);
 

@@ -1,4 +1,3 @@
-using fenrator.Helpers;
 using Serilog;
 namespace fenrator;
 

@@ -9,6 +9,7 @@ namespace fenrator {
     public partial class NavigationMenuPage : ContentPage {
 
         private sealed partial class dt {
+            internal object[] parentValues;
 
             internal object LoadDataTemplate() {
                 var grid = new Grid();
@@ -19,6 +20,7 @@ namespace fenrator {
                 grid.Padding = new Thickness(0, 0, 0, 0);
                 // Binding IsEnabled on the grid disables the marker, icon and label together.
                 grid.SetBinding(VisualElement.IsEnabledProperty, new Binding("IsEnabled"));
+                grid.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsVisible"));
 
                 var selectColorSegment = new BoxView();
                 Grid.SetColumn(selectColorSegment, 0);
@@ -69,7 +71,7 @@ namespace fenrator {
                 var textLabel = new Label();
                 textLabel.VerticalOptions = LayoutOptions.Center;
                 textLabel.HeightRequest = 40.0;
-                textLabel.SetBinding(Label.TextProperty, new Binding("Text"));
+                textLabel.SetBinding(Label.TextProperty, new Binding("DisplayName"));
                 textLabel.SetBinding(Label.TextColorProperty, new Binding("TextColor"));
                 textLabel.FontFamily = (string)FindResource("Montserrat-Regular");
                 textLabel.HorizontalOptions = LayoutOptions.Start;

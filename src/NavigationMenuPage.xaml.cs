@@ -47,6 +47,7 @@ namespace fenrator
         public NavigationMenuPage()
         {
             InitializeComponent();
+            MenuListView.ItemTemplate = new DataTemplate(new dt { parentValues = new object[] { this } }.LoadDataTemplate);
             viewModel = new NavigationMenuViewModel(App.Current.Company?.Code);
             BindingContext = viewModel;
 
@@ -681,7 +682,7 @@ namespace fenrator
                         await DisplayAlert("Error", "No checklist items to complete.", "OK");
                     }
                 }
-                else if (item.Type == NavigationItemType.TodaysTrips)
+                else if (item.Type == NavigationItemType.MyTripsToday)
                 {
                     // Screen modes: 0 today, 1 will call, 2 unassigned today, 3 my trips tomorrow,
                     // 4 dispatch today, 5 dispatch tomorrow. Only today's list shows the pending

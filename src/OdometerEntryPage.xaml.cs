@@ -113,7 +113,7 @@ public partial class OdometerEntryPage : ContentPage
             // The server's start reading wins and is cached; if the call returns something
             // unparsable, the last stored value is used instead.
             if (decimal.TryParse(
-                await this.odometerApi.GetSingleAsync(ApiEndPoint.GetOdometerReading, new(authCode)),
+                await this.odometerApi.GetSingleAsync(ApiEndPoint.GetOdometerReading, new PassengerIdInfo<string>(authCode)),
                 out var odometerStartResponse))
             {
                 this.storageService.SetProperty(DriverInfoKey.VehicleOdometerStart, odometerStartResponse.ToString());
@@ -157,7 +157,7 @@ public partial class OdometerEntryPage : ContentPage
             {
                 this.storageService.AddOutbound(
                     ApiEndPoint.SetTripOdometerReading,
-                    new(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), nval, this.tripId, this.stopType.ToStopTypeChar()));
+                    new TripOdometerReadingPost(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), nval, this.tripId, this.stopType.ToStopTypeChar()));
             }
 
             // Stored in invariant culture so a later read does not depend on the device's decimal

@@ -7,6 +7,10 @@ namespace fenrator;
 
 public partial class PunchesView : ContentPage
 {
+    public PunchesView() : this(new PunchesViewModel(App.MobileDataService))
+    {
+    }
+
     public PunchesView(PunchesViewModel viewModel)
 	{
         // Sets the light theme for the whole app, not just this page, and is skipped when no
@@ -15,6 +19,7 @@ public partial class PunchesView : ContentPage
             Microsoft.Maui.Controls.Application.Current.UserAppTheme = Microsoft.Maui.ApplicationModel.AppTheme.Light;
 			
 		InitializeComponent();
+		BindingContext = viewModel;
 	}
 
 	/// <summary>

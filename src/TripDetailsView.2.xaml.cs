@@ -2,7 +2,6 @@ using CSharpFunctionalExtensions;
 using fenrator.Constants;
 using fenrator.Enums;
 using fenrator.Models;
-using fenrator.Models.API;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +12,6 @@ using Application = Microsoft.Maui.Controls.Application;
 using Picker = Microsoft.Maui.Controls.Picker;
 using fenrator.Services.API;
 using fenrator.Services;
-using fenrator.Exceptions;
 
 namespace fenrator;
 

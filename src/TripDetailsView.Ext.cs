@@ -84,11 +84,11 @@ namespace fenrator
                 iOSPicker.SetUpdateMode(TripStatusPicker.On<iOS>(), UpdateMode.WhenFinished);
 
                 // Subscriptions
-                MessagingCenter.Subscribe<PassengerOnBoardPopup, Int32>(this, nameof(PassengerOnBoardPopup.PassengerOnBoard), (PassengerOnBoardPopup _, Int32 tripId) =>
+                MessagingCenter.Subscribe<PassengerOnBoardPopup, Int32>(this, Messages.PassengerOnBoard, (PassengerOnBoardPopup _, Int32 tripId) =>
                 {
                     this.SetTripStatus(tripId, TripStatus.DropoffEnroute);
                 });
-                MessagingCenter.Subscribe<PassengerOnBoardPopup, Int32>(this, nameof(PassengerOnBoardPopup.PassengerNoShow), (PassengerOnBoardPopup _, Int32 tripId) => {
+                MessagingCenter.Subscribe<PassengerOnBoardPopup, Int32>(this, Messages.PassengerNoShow, (PassengerOnBoardPopup _, Int32 tripId) => {
                     this.SetTripStatus(tripId, TripStatus.NoShow);
                 });
                 // End of subscriptions
@@ -230,8 +230,8 @@ namespace fenrator
                 // Pickup shows every populated number that is not a dropoff type, so numbers of
                 // neither type appear on both buttons.
                 var phoneNumbers = this.ViewModel.Model.PhoneNumbersByType?
-                    .Where(phone => !String.IsNullOrWhiteSpace(phone.Value) && !PhoneNumberType.IsDropoff(phone.Type)) // Shows only populated values.
-                    .Select(phone => $"{phone.Type} - {ExtractNumber(phone.Value):(###) ###-####}")
+                    .Where(phone => !String.IsNullOrWhiteSpace(phone.phoneNumber) && !PhoneNumberType.IsDropoff(phone.ttsKey)) // Shows only populated values.
+                    .Select(phone => $"{phone.ttsKey} - {ExtractNumber(phone.phoneNumber):(###) ###-####}")
                     .ToArray();
 
                 await this.ShowPhoneNumberList(phoneNumbers);
@@ -247,8 +247,8 @@ namespace fenrator
             try
             {
                 var phoneNumbers = this.ViewModel.Model.PhoneNumbersByType?
-                    .Where(phone => !String.IsNullOrWhiteSpace(phone.Value) && !PhoneNumberType.IsPickup(phone.Type)) // Shows only populated values.
-                    .Select(phone => $"{phone.Type} - {ExtractNumber(phone.Value):(###) ###-####}")
+                    .Where(phone => !String.IsNullOrWhiteSpace(phone.phoneNumber) && !PhoneNumberType.IsPickup(phone.ttsKey)) // Shows only populated values.
+                    .Select(phone => $"{phone.ttsKey} - {ExtractNumber(phone.phoneNumber):(###) ###-####}")
                     .ToArray();
 
                 await this.ShowPhoneNumberList(phoneNumbers);
@@ -272,7 +272,7 @@ namespace fenrator
                                        "Cancel",
                                        null,
                                        phoneNumbers.ToArray()) ?? Task.FromResult((String)null));
-            if (actionSheetResult.IsNullOrBlank() || actionSheetResult == "Cancel")
+            if (Util.IsNullOrBlank(actionSheetResult) || actionSheetResult == "Cancel")
             {
                 return;
             }

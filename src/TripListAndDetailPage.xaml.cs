@@ -218,7 +218,7 @@ public partial class TripListAndDetailPage : ContentPage
         if (tripViewModel is null) return;
         // Only an Assigned trip moves to Received. A trip already further along is never set back,
         // and a repeated message posts nothing.
-        if (tripViewModel.TripStatus != TripStatus.Assigned) return;
+        if (tripViewModel.TripStatus != TripStatus.Pending) return;
 
         // The local status changes before the post, so the list reflects it even while the request
         // is pending.
@@ -247,8 +247,8 @@ public partial class TripListAndDetailPage : ContentPage
         Trip? trip = tripViewModel.Model;
 
         // Updates the status to the Arrived (while respecting completion if already passed)
-        await driverApiService.UpdateStatusAsync(tripId, trip.Status < TripStatus.Arrived
-                                                         ? TripStatus.Arrived
+        await driverApiService.UpdateStatusAsync(tripId, trip.Status < TripStatus.PickupArrived
+                                                         ? TripStatus.PickupArrived
                                                          : TripStatus.Completed);
 
         OnTripDetailSelected(trip, tripViewModel.ColocatedTrips);
@@ -310,13 +310,13 @@ public partial class TripListAndDetailPage : ContentPage
     {
         // Already in today's mode, so there is no reload and no navigation.
         if (storageService.GetInt32Setting(AppSettingKey.TripListScreenModeKey)
-              == (int)AppMode.TripListScreen.MY_TRIPS_TODAY)
+              == (int)TripCategory.AssignedToday)
             return;
 
         // The mode is stored as a string of the enum's integer value, matching what
         // GetInt32Setting reads back.
         storageService.SetProperty(AppSettingKey.TripListScreenModeKey,
-            ((int)AppMode.TripListScreen.MY_TRIPS_TODAY).ToString());
+            ((int)TripCategory.AssignedToday).ToString());
 
         BackgroundJobManagerService backgroundJobManagerService = DependencyService.Get<BackgroundJobManagerService>();
         backgroundJobManagerService.RunJob(BackgroundJobManagerService.updateTripListJobInfo);

@@ -20,8 +20,8 @@ public partial class TripListView : ContentView
         var resources = Microsoft.Maui.Controls.Application.Current!.Resources;
 
         var invertedBoolConverter = new InvertedBoolConverter();
-        var singleLoadTemplate = new DataTemplate(LoadSingleLoadTemplate);
-        var multiloadTemplate = new DataTemplate(LoadMultiloadTemplate);
+        var singleLoadTemplate = new DataTemplate(LoadDataTemplate);
+        var multiloadTemplate = new DataTemplate(new gg { root = this }.LoadDataTemplate);
         var tripTemplateSelector = new TripListItemViewModelDataTemplateSelector
         {
             MultiloadTemplate = multiloadTemplate,

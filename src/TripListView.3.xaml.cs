@@ -10,6 +10,8 @@ namespace fenrator
     {
         private sealed partial class gg
         {
+            internal TripListView root;
+
             /// <summary>
             /// Builds one trip-list entry with two mutually exclusive states bound to IsExpanded:
             /// the nested list of grouped trips when true, the single summary row when false. Both

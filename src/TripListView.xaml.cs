@@ -12,6 +12,8 @@ namespace fenrator;
 
 public partial class TripListView : ContentView
 {
+    private RefreshView Root;
+    private CollectionView TripsListView;
     private Trip selectedTrip = new();
     private IList<Trip>? selectedColocatedTrips;
     private readonly StorageService storageService;

@@ -88,6 +88,14 @@ namespace fenrator
             SetEnabledControls();
         }
 
+        /// <summary>
+        /// A driver sign-off that is not for a trip, such as the checklist signature.
+        /// </summary>
+        public TripSignaturePage(SignatureType signatureType, ContentPage pageToReturn)
+            : this(signatureType, pageToReturn, null)
+        {
+        }
+
         public event EventHandler SignatureSubmitted;
 
         public bool DriverSignatureSubmitted => driverSignatureSubmitted;
@@ -224,7 +232,7 @@ namespace fenrator
                         // exception in StoreDriverSignature leaves the checklist marked unsigned.
                         switch (signatureType)
                         {
-                            case SignatureType.PreChecklist:
+                            case SignatureType.PreAssignment:
                                 storageService.SetProperty(PreChecklistSignedKey, true.ToString());
                                 break;
                             case SignatureType.PostAssignment:
@@ -258,7 +266,7 @@ namespace fenrator
 
                 switch (signatureType)
                 {
-                    case SignatureType.PreChecklist:
+                    case SignatureType.PreAssignment:
                         storageService.SetProperty(PreChecklistSignedKey, true.ToString());
                         break;
                     case SignatureType.PostAssignment:
@@ -274,12 +282,12 @@ namespace fenrator
                 }
                 else
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripListMode.Assignment).ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.AssignedToday).ToString());
                     navigationService.NavigateToContentPage(TripListAndDetailPage.GetInstance(false));
                 }
 
                 // Re-enables the assignment nav item after a driver-only submit.
-                navigationService.ToggleNavItemActive(new MessageCenterArg { Screen = TripListMode.Assignment, IsEnabled = true });
+                navigationService.ToggleNavItemActive(new MessageCenterArg { Screen = (int)TripCategory.AssignedToday, IsEnabled = true });
 
                 SignatureSubmitted?.Invoke(this, EventArgs.Empty);
 
@@ -429,7 +437,7 @@ namespace fenrator
 
             switch (signatureType)
             {
-                case SignatureType.PreChecklist:
+                case SignatureType.PreAssignment:
                 case SignatureType.PostAssignment:
                     // Driver vehicle signature only.
                     AttestationLabel.IsVisible = true;

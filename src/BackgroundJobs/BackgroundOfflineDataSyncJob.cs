@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Polly;
 using fenrator.Models;
-using fenrator.Repositories;
 using fenrator.ShinyServices;
 using fenrator.Services;
 using Shiny.Jobs;

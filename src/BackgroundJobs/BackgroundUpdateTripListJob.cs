@@ -149,7 +149,7 @@ public class BackgroundUpdateTripListJob : Job
                         {
                             switch (currentTrip.Status)
                             {
-                                case >= TripStatus.Assigned and < TripStatus.PickupArrived:
+                                case >= TripStatus.Pending and < TripStatus.PickupArrived:
                                     {
                                         if (currentTrip.PickupTime < nextStopTimeToSet)
                                         {
@@ -160,7 +160,7 @@ public class BackgroundUpdateTripListJob : Job
                                         }
                                     }
                                     continue;
-                                case >= TripStatus.PickupArrived and <= TripStatus.PassengerOnboard:
+                                case >= TripStatus.PickupArrived and <= TripStatus.DropoffEnroute:
                                     {
                                         if (currentTrip.DropoffTime < nextStopTimeToSet)
                                         {
@@ -218,7 +218,7 @@ public class BackgroundUpdateTripListJob : Job
                                     vm.TripStatus = (TripStatus)tripStatus;
                                 }
 
-                                if (vm.TripStatus >= TripStatus.PickupArrived && vm.TripStatus <= TripStatus.PassengerOnboard)
+                                if (vm.TripStatus >= TripStatus.PickupArrived && vm.TripStatus <= TripStatus.DropoffEnroute)
                                 {
                                     vm.Model.PickupArrivedStatusHit = true;
                                     vm.Model.DropOffArrivedStatusHit = false;
@@ -342,7 +342,7 @@ public class BackgroundUpdateTripListJob : Job
                     }
 
                     // If the status is changing back to assigned, reset hit statuses.
-                    if (localTrip.Status != updatedTrip.Status && updatedTrip.Status == TripStatus.Assigned)
+                    if (localTrip.Status != updatedTrip.Status && updatedTrip.Status == TripStatus.Pending)
                     {
                         updatedTrip.PickupArrivedStatusHit = false;
                         updatedTrip.DropOffArrivedStatusHit = false;

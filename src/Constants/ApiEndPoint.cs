@@ -15,6 +15,8 @@ namespace fenrator.Constants
     public static string GetDriverByMobileNum = "GetDriverByMobileNum";
     public static string GetDriverList = "GetDriverList";
     public static string GetOdometerReading = "GetOdometerReading";
+    public static string GetTrip = "GetTrip";
+    public static string GetTripList = "GetTripList";
     public static string GetVehicleChecklist = "GetVehicleChecklist";
     public static string HasClientSignature = "HasClientSignature";
     public static string HasDriverSignature = "HasDriverSignature";

@@ -23,6 +23,7 @@ namespace fenrator.Constants
         public static string StoredDriverPin = "StoredDriverPin";
         public static string StoredDriverPinHash = "StoredDriverPinHash";
         public static string ZeroZeroGpsState = "ZeroZeroGpsState";
+        public static string ShowPunches = "ShowPunches";
 
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Maui.Controls;
-using static fenrator.ExceptionFilterUtility;
 
 namespace fenrator.Extensions
 {
@@ -18,7 +17,7 @@ namespace fenrator.Extensions
         FontFamily = Typeface;
         Text = fontAwesomeIcon;
       }
-      catch (Exception ex) when (LogAndCatch(ex))
+      catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
       {
       }
     }

@@ -1,6 +1,5 @@
 using System;
 using fenrator.ViewModels;
-using static fenrator.ExceptionFilterUtility;
 using Colors = fenrator.ViewModels.Colors;
 
 namespace fenrator.Extensions
@@ -26,7 +25,7 @@ namespace fenrator.Extensions
           })
         });
       }
-      catch (Exception ex) when (LogAndCatch(ex))
+      catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
       {
       }
     }
@@ -57,7 +56,7 @@ namespace fenrator.Extensions
           });
         }
       }
-      catch (Exception ex) when (LogAndCatch(ex))
+      catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
       {
       }
     }

@@ -1,6 +1,5 @@
 using System;
 using fenrator.ViewModels;
-using static fenrator.ExceptionFilterUtility;
 using Colors = fenrator.ViewModels.Colors;
 
 namespace fenrator.Extensions
@@ -23,7 +22,7 @@ namespace fenrator.Extensions
         VerticalOptions = LayoutOptions.Center;
         LineBreakMode = LineBreakMode.TailTruncation;
       }
-      catch (Exception ex) when (LogAndCatch(ex))
+      catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
       {
       }
     }
@@ -50,7 +49,7 @@ namespace fenrator.Extensions
           Margin = new Thickness(0, -16, 0, 0),
         });
       }
-      catch (Exception ex) when (LogAndCatch(ex))
+      catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
       {
       }
     }

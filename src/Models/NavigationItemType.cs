@@ -16,6 +16,7 @@ namespace fenrator.Models
         DispatchLabel,
         DispatchToday,
         DispatchTomorrow,
-        Punches
+        Punches,
+        DispatchPriority
     }
 }

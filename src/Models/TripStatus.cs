@@ -15,5 +15,6 @@ public enum TripStatus
     Completed,
     NoShow,
     WillCall,
-    Error
+    Error,
+    GoBackToDispatched
 }

@@ -50,7 +50,7 @@ public class ChecklistOdometerSettings : IChecklistOdometerSettings
 	/// </summary>
 	public bool VehicleChecklistRequired(VehicleChecklistType checklistType)
 	{
-		if (checklistType == VehicleChecklistType.Unknown)
+		if (checklistType == VehicleChecklistType.None)
 		{
 			return false;
 		}

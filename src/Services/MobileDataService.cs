@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Storage;
 using CSharpFunctionalExtensions;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -34,7 +33,7 @@ namespace fenrator.Services
         /// </summary>
         public static string GetBaseUrl(Company company = null)
         {
-            string value = "https://mobile-service.example/ServiceMobileJson.asmx/";
+            string value = Environment.GetEnvironmentVariable("FENRATOR_SERVICE_URL") ?? "https://mobile-service.example/ServiceMobileJson.asmx/";
             if (IsDebugBaseUrl(value))
             {
                 return value;

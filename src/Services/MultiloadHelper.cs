@@ -15,7 +15,7 @@ public class MultiloadHelper
     {
         // Returns null rather than an empty list whenever no group is possible, including once the
         // primary trip has reached Loaded or beyond.
-        if (thresholdMinutes < 0 || geocodedTrips == null || trip.Status >= TripStatus.Loaded)
+        if (thresholdMinutes < 0 || geocodedTrips == null || trip.Status >= TripStatus.DropoffEnroute)
         {
             return null;
         }
@@ -78,9 +78,9 @@ public class MultiloadHelper
     {
         // Normally only single steps below Loaded are allowed; when Received or PickupEnroute is
         // disabled, those skipped statuses may be jumped over.
-        return (fromStatus < TripStatus.Loaded && toStatus == fromStatus + 1)
-               || (!allowReceived && fromStatus == TripStatus.Assigned && toStatus == TripStatus.PickupEnroute)
-               || (!allowReceived && !allowEnRoute && fromStatus == TripStatus.Assigned && toStatus == TripStatus.PickupArrived)
+        return (fromStatus < TripStatus.DropoffEnroute && toStatus == fromStatus + 1)
+               || (!allowReceived && fromStatus == TripStatus.Pending && toStatus == TripStatus.PickupEnroute)
+               || (!allowReceived && !allowEnRoute && fromStatus == TripStatus.Pending && toStatus == TripStatus.PickupArrived)
                || (!allowEnRoute && fromStatus == TripStatus.Received && toStatus == TripStatus.PickupArrived)
                || (!allowEnRoute && fromStatus == TripStatus.PickupArrived && toStatus == TripStatus.DropoffArrived);
     }

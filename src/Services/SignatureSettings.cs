@@ -61,6 +61,8 @@ public class SignatureSettings : ISignatureSettings
         return (IsClientSignatureRequired || ClientSignatureRequired(tripSignaturesRequired)) && signature == SignatureType.TripAttestation;
     }
 
+    public bool DriverSignatureRequired(SignatureType signature) => DriverSignatureRequired(signature, TripSignaturesRequired.None);
+
     public bool DriverSignatureRequired(SignatureType signature, TripSignaturesRequired tripSignaturesRequired)
     {
         // Outside trip attestation, or when driver signatures are not allowed, the checklist

@@ -65,6 +65,19 @@ namespace fenrator.ViewModels
             }
         }
 
+        private bool _isBusy;
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set => SetProperty(ref _isBusy, value);
+        }
+
+        public string AttendantName => $"{_storageService.GetStringSetting(DriverInfoKey.AttendantFirstNameKey)} {_storageService.GetStringSetting(DriverInfoKey.AttendantLastNameKey)}".Trim();
+
+        public bool HasAttendant => AttendantName.Length > 0;
+
+        public string CompanyCode => App.Current?.Company?.Code;
+
         private string _tripListToday;
         public string TripListToday
         {
@@ -121,7 +134,7 @@ namespace fenrator.ViewModels
                 {
                     DisplayName = AppLabels.MenuTripListToday,
                     Icon = MauiIcons.Core.IconControl.GetImageSource("FontAwesome", "calendar-outline"),
-                    Type = NavigationItemType.TodaysTrips,
+                    Type = NavigationItemType.MyTripsToday,
                     IsSelected = true
                 },
                 new NavigationItemViewModel()
@@ -138,7 +151,7 @@ namespace fenrator.ViewModels
                 },
                 new NavigationItemViewModel()
                 {
-                    DisplayName = AppLabels.MenuTripListDispatchToday,
+                    DisplayName = AppLabels.MenuDispatchToday,
                     Icon = new FontImageSource() { FontFamily = "FontAwesome.ttf#FontAwesome", Glyph = "\uf0b2", Size = 50 },
                     Type = NavigationItemType.DispatchToday,
                 },
@@ -183,12 +196,12 @@ namespace fenrator.ViewModels
             _menuItems[(int)MenuItemIndex.Punches].IsVisible = false;
             _menuItems[(int)MenuItemIndex.Checklist].IsVisible = true;
 
-            if (_storageService.GetSettingValue(AppSettingKey.UnassignedVisibilityKey, false, typeof(bool)) == false)
+            if (_storageService.GetSettingValue(CompanySettingKey.ShowUnassignedTrips, false, typeof(bool)) == false)
             {
                 _menuItems[(int)MenuItemIndex.UnassignedToday].IsVisible = false;
                 _menuItems[(int)MenuItemIndex.UnassignedWillCall].IsVisible = false;
             }
-            if (_storageService.GetSettingValue(AppSettingKey.MobileDispatchKey, false, typeof(bool)) == false)
+            if (_storageService.GetSettingValue(DriverSettingKey.CanDispatchTrips, false, typeof(bool)) == false)
             {
                 _menuItems[(int)MenuItemIndex.ToggleDispatchToday].IsVisible = false;
                 _menuItems[(int)MenuItemIndex.ToggleDispatchTomorrow].IsVisible = false;
@@ -196,7 +209,7 @@ namespace fenrator.ViewModels
             if (_storageService.GetSettingValue(AppSettingKey.ShowPunches, false, typeof(bool)) == false)
                 _menuItems[(int)MenuItemIndex.Punches].IsVisible = false;
             // A stored driver ID other than empty or "0" hides the route priority item.
-            if (!String.IsNullOrEmpty(_storageService.GetSettingValue(AppSettingKey.DriverIDKey, String.Empty, typeof(String))) && _storageService.GetSettingValue(AppSettingKey.DriverIDKey, String.Empty, typeof(String)) != "0")
+            if (!String.IsNullOrEmpty(_storageService.GetSettingValue(DriverInfoKey.EmployeeIdKey, String.Empty, typeof(String))) && _storageService.GetSettingValue(DriverInfoKey.EmployeeIdKey, String.Empty, typeof(String)) != "0")
             {
 
                 _menuItems[(int)MenuItemIndex.RoutePriorityToday].IsVisible = false;
@@ -237,11 +250,11 @@ namespace fenrator.ViewModels
         /// </summary>
         public void ShowAllItems()
         {
-            if (_storageService.GetSettingValue(AppSettingKey.MobileDispatchKey, false, typeof(bool)))
+            if (_storageService.GetSettingValue(DriverSettingKey.CanDispatchTrips, false, typeof(bool)))
             {
                 ShowMobileDispatchItems();
             }
-            if (_storageService.GetSettingValue(AppSettingKey.UnassignedVisibilityKey, false, typeof(bool)))
+            if (_storageService.GetSettingValue(CompanySettingKey.ShowUnassignedTrips, false, typeof(bool)))
             {
                 ShowUnassignedTripItems();
             }

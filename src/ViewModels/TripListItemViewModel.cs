@@ -31,6 +31,13 @@ namespace fenrator.ViewModels
 
         public bool IsTrip { get; set; } = true;
 
+        /// <summary>
+        /// A row of its own, such as a failed save, with no colocated trips.
+        /// </summary>
+        public TripListItemViewModel(Trip model) : this(model, null, false, false)
+        {
+        }
+
         public TripListItemViewModel(Trip model, IList<Trip> colocatedTrips, bool showLocationNames, bool stopMode)
         {
             // A null model is logged and replaced with an empty Trip, so every getter below can
@@ -269,7 +276,7 @@ namespace fenrator.ViewModels
             _ => Colors.Color19
         };
 
-        public ObservableCollection<ITripListItemViewModel> ViewModels { get; }
+        public ObservableCollection<ITripListItemViewModel> ViewModels { get; init; }
 
         public string DebuggerDisplay => Model?.DebuggerDisplay ?? "Null Trip";
 

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using fenrator.Services.Storage;
 
 namespace fenrator.ViewModels
 {
@@ -7,5 +8,29 @@ namespace fenrator.ViewModels
     /// </summary>
     public abstract class ViewModelBase : ObservableObject
     {
+        /// <summary>
+        /// Set only for view models of a company's screens, which read its stored settings.
+        /// </summary>
+        protected readonly IStorageService _storageService;
+
+        protected ViewModelBase()
+        {
+        }
+
+        protected ViewModelBase(string company)
+        {
+            _storageService = new StorageService();
+        }
+
+        /// <summary>
+        /// The app keeps the light theme whatever the device uses.
+        /// </summary>
+        protected void SetAppTheme()
+        {
+            if (Application.Current != null)
+            {
+                Application.Current.UserAppTheme = AppTheme.Light;
+            }
+        }
     }
 }

@@ -12,7 +12,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
 using fenrator.ViewModels;
 using Microsoft.Maui.Controls;
-using fenrator.Connection;
 using fenrator.Services.Device;
 using fenrator.Services.Storage;
 using fenrator.Services.Navigation;
@@ -22,7 +21,6 @@ using Polly.Extensions.Http;
 using Polly.Timeout;
 using Microsoft.Extensions.Http;
 using fenrator.ShinyServices;
-using fenrator.ShinyServices.Utils;
 using System.Linq;
 using Serilog;
 

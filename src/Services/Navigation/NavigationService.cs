@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using fenrator.Constants;
-using fenrator.Pages;
 using fenrator.Services.API;
 using fenrator.Services.Storage;
 using fenrator.Services.Device;
@@ -8,8 +7,6 @@ using Polly;
 using Microsoft.Extensions.Http;
 using fenrator.Models;
 using fenrator.ViewModels;
-using fenrator.Pages.Unpaid;
-using fenrator.Pages.Main;
 using System.Text.RegularExpressions;
 using System.Web;
 
@@ -162,7 +159,7 @@ namespace fenrator.Services.Navigation
                 {
                     // Both visibility flags are set so the page opens on the trip list, not on a
                     // detail left over from earlier.
-                    var driverPage = TripListAndDetailPage.GetInstance(refresh: true);
+                    var driverPage = TripListAndDetailPage.GetInstance(freshInstance: true);
                     App.TripListAndDetailViewModel.IsTripListVisible = true;
                     App.TripListAndDetailViewModel.IsTripDetailVisible = false;
                     return driverPage;

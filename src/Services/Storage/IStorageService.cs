@@ -16,6 +16,15 @@ public interface IStorageService
     /// and isHighPriority flags shape how the queued entry is stored.
     /// </summary>
     void AddOutbound(string endpoint, object body, bool appendDriverInfo = true, bool isHighPriority = false);
+    /// <summary>
+    /// A request that is not to wait its turn (enqueue false) goes out with the high-priority ones.
+    /// </summary>
+    void AddOutbound(string endpoint, object body, bool enqueue);
+    /// <summary>
+    /// Queues the request when queuePostRequest is set, first removing the requests already sent
+    /// when deleteAllBeforeWrite is set.
+    /// </summary>
+    void AddOutbound(string endpoint, object body, bool queuePostRequest, bool deleteAllBeforeWrite, bool appendDriverInfo = true);
     void AddOutboundError(Outbound outbound);
     void ClearAllSettings();
     void ClearSettingsForLogout();
@@ -41,6 +50,10 @@ public interface IStorageService
     /// </summary>
     int GetInt32SettingOrDefault(string key, int defaultValue);
     string? GetStringSetting(string key);
+    /// <summary>
+    /// The stored value converted to type, or defaultValue when it is absent or does not convert.
+    /// </summary>
+    T GetSettingValue<T>(string key, T defaultValue, Type type);
     Setting? GetSetting(string key);
     Trip? GetTrip(int tripId);
     IEnumerable<Trip> GetTrips(TripCategory mode);

@@ -2,7 +2,6 @@ using System.Globalization;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices.Sensors;
 using fenrator.Constants;
-using fenrator.Helpers;
 using fenrator.Models;
 using Newtonsoft.Json;
 using Serilog;
@@ -34,6 +33,24 @@ public class StorageService : IStorageService
         }
         catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
+        }
+    }
+
+    public void AddOutbound(string endpoint, object body, bool enqueue)
+    {
+        AddOutbound(endpoint, body, isHighPriority: !enqueue);
+    }
+
+    public void AddOutbound(string endpoint, object body, bool queuePostRequest, bool deleteAllBeforeWrite, bool appendDriverInfo = true)
+    {
+        if (deleteAllBeforeWrite)
+        {
+            DeleteSentOutboundRequests();
+        }
+
+        if (queuePostRequest)
+        {
+            AddOutbound(endpoint, body, appendDriverInfo);
         }
     }
 
@@ -251,6 +268,19 @@ public class StorageService : IStorageService
         return GetProperty(key);
     }
 
+    public T GetSettingValue<T>(string key, T defaultValue, Type type)
+    {
+        var setting = GetSetting(key);
+        try
+        {
+            return setting?.Value == null ? defaultValue : (T)Convert.ChangeType(setting.Value, type, CultureInfo.InvariantCulture);
+        }
+        catch (FormatException)
+        {
+            return defaultValue;
+        }
+    }
+
     private string GetProperty(string key)
     {
         try
@@ -313,7 +343,7 @@ public class StorageService : IStorageService
             SetProperty(AppSettingKey.AutoRefreshKey, "true");
             SetProperty(AppSettingKey.MuteNotificationKey, "false");
             // Setting this key also raises TripCategoryChanged through SetProperty.
-            SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.Active).ToString());
+            SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.AssignedToday).ToString());
         }
         catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
