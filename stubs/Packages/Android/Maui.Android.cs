@@ -19,11 +19,13 @@ namespace Microsoft.Maui
 
         protected abstract Microsoft.Maui.Hosting.MauiApp CreateMauiApp();
 
+        /// <summary>Creates the MauiApp and, from its services, the app's Application.</summary>
         public virtual void OnCreate()
         {
             Current = this;
             Context = this;
             Services = CreateMauiApp().Services;
+            Application = Services.GetRequiredService<Microsoft.Maui.IApplication>();
         }
     }
 

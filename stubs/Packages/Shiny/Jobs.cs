@@ -53,8 +53,13 @@ namespace Shiny.Jobs
 
     public class JobManager : IJobManager
     {
+        private static int running;
+
         /// <summary>How often registered jobs run; zero or less runs them only on demand.</summary>
         public static TimeSpan Interval { get; set; } = TimeSpan.FromSeconds(30);
+
+        /// <summary>How many job runs are under way.</summary>
+        public static int Running => running;
 
         readonly IServiceProvider services;
         readonly ILogger<JobManager> logger;
@@ -101,6 +106,7 @@ namespace Shiny.Jobs
 
         async Task RunJob(JobInfo jobInfo, bool scheduled, CancellationToken cancelToken)
         {
+            Interlocked.Increment(ref running);
             try
             {
                 var job = instances.GetOrAdd(jobInfo.Identifier,
@@ -110,6 +116,10 @@ namespace Shiny.Jobs
             catch (Exception ex)
             {
                 logger.LogError(ex, "Job {Identifier} failed", jobInfo.Identifier);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref running);
             }
         }
     }
