@@ -74,7 +74,16 @@ public class PermissionHelper
 
     private async Task<PermissionStatus> CheckAndRequestPermissionAsync<TPermission>(string rationale) where TPermission : Permissions.BasePermission, new()
     {
-        var status = await Permissions.CheckStatusAsync<TPermission>();
+        PermissionStatus status;
+        try
+        {
+            status = await Permissions.CheckStatusAsync<TPermission>();
+        }
+        catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
+        {
+            // A platform that cannot tell reads as not granted, as the status readers above do.
+            return PermissionStatus.Unknown;
+        }
 
         // In case the permission is already granted, return
         if (status == PermissionStatus.Granted)

@@ -116,11 +116,13 @@ public sealed class AppHost : IDisposable
         ShowScreen(force: true);
     }
 
-    private static void Show(Page page)
+    private void Show(Page page)
     {
         if (page != null && page.Handler == null)
         {
-            page.Handler = new PageHandler();
+            var handler = new PageHandler();
+            handler.SetMauiContext(Window.Handler?.MauiContext);
+            page.Handler = handler;
         }
 
         foreach (var child in (page as IVisualTreeElement)?.GetVisualChildren().OfType<Page>() ?? Enumerable.Empty<Page>())
@@ -207,6 +209,13 @@ public sealed class AppHost : IDisposable
             activity.PerformDestroy();
         });
         activity = null;
+        var jobs = Services.GetRequiredService<IJobManager>();
+        foreach (var job in new[] { "BackgroundOfflineDataSync", "BackgroundSendLocationPing", "BackgroundUpdateTripList" })
+        {
+            jobs.Cancel(job);
+        }
+
+        Services.GetRequiredService<IGpsManager>().StopListener();
         subscriptions.ForEach(s => s.Dispose());
         Ui.Dispose();
     }
@@ -620,8 +629,17 @@ public sealed class AppHost : IDisposable
         public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
         public void SetVirtualView(IElement view) => VirtualView = (IView)view;
         public void UpdateValue(string property) { }
-        public void Invoke(string command, object args = null) { }
         public void DisconnectHandler() { }
+
+        /// <summary>A navigation page's stack changes at once, as a platform finishing its animation.</summary>
+        public void Invoke(string command, object args = null)
+        {
+            if (command == nameof(IStackNavigation.RequestNavigation) && args is NavigationRequest request && VirtualView is IStackNavigation navigation)
+            {
+                navigation.NavigationFinished(request.NavigationStack);
+            }
+        }
+
         public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
         public void PlatformArrange(Rect frame) { }
     }

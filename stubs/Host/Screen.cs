@@ -58,7 +58,29 @@ internal sealed class Screen
     public static string Render(IEnumerable<Hit> hits) =>
         string.Join(Environment.NewLine, hits.Select(h => new string(' ', h.Depth) + (h.Name == null ? h.Text : $"{h.Text}  #{h.Name}")));
 
-    public View Row(CollectionView list, int index) => Items(list).ElementAtOrDefault(index).View;
+    /// <summary>The x:Name, or for a view built in code the field of its page or view that holds it.</summary>
+    private static string NameOf(Element element)
+    {
+        if (element.StyleId != null)
+        {
+            return element.StyleId;
+        }
+
+        for (var owner = element.Parent; owner != null; owner = owner.Parent)
+        {
+            if (owner is Page or ContentView)
+            {
+                var field = owner.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                    .FirstOrDefault(f => typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(owner) == element);
+                if (field != null)
+                {
+                    return field.Name;
+                }
+            }
+        }
+
+        return null;
+    }
 
     private void Walk(Element element, List<Hit> hits, int depth)
     {
@@ -70,7 +92,7 @@ internal sealed class Screen
         var text = Describe(element);
         if (text != null)
         {
-            hits.Add(new Hit(element, element.StyleId, text, depth));
+            hits.Add(new Hit(element, NameOf(element), text, depth));
         }
 
         if (element is CollectionView list)
@@ -78,7 +100,7 @@ internal sealed class Screen
             var index = 0;
             foreach (var (_, view) in Items(list))
             {
-                hits.Add(new Hit(view, null, $"[row {list.StyleId} {index++}]", depth + 1));
+                hits.Add(new Hit(view, null, $"[row {NameOf(list)} {index++}]", depth + 1));
                 Walk(view, hits, depth + 2);
             }
 

@@ -10,6 +10,7 @@ namespace fenrator.Stubs.Host;
 public sealed class UiThread : IDispatcher, IDispatcherProvider, IDisposable
 {
     private readonly BlockingCollection<Action> queue = new();
+    private readonly List<Timer> timers = new();
     private readonly Thread thread;
     private int running;
 
@@ -33,8 +34,16 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider, IDisposable
 
     public bool Dispatch(Action action)
     {
-        queue.Add(action);
-        return true;
+        try
+        {
+            queue.Add(action);
+            return true;
+        }
+        catch (InvalidOperationException)
+        {
+            // The app has stopped; nothing runs any more.
+            return false;
+        }
     }
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
@@ -43,7 +52,16 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider, IDisposable
         return true;
     }
 
-    public IDispatcherTimer CreateTimer() => new Timer(this);
+    public IDispatcherTimer CreateTimer()
+    {
+        var timer = new Timer(this);
+        lock (timers)
+        {
+            timers.Add(timer);
+        }
+
+        return timer;
+    }
 
     /// <summary>Runs the function on the UI thread and returns its result.</summary>
     public T Invoke<T>(Func<T> function)
@@ -70,7 +88,15 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider, IDisposable
 
     public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
-    public void Dispose() => queue.CompleteAdding();
+    public void Dispose()
+    {
+        lock (timers)
+        {
+            timers.ForEach(t => t.Stop());
+        }
+
+        queue.CompleteAdding();
+    }
 
     private void Loop()
     {
