@@ -140,6 +140,7 @@ namespace fenrator
         public static async Task<LoginStatus> LoginDriver(string authCode, IStorageService storageService, NavigationService navigationService)
         {
             storageService.SetProperty(CodeSettingKey.AuthCodeKey, authCode);
+            App.MobileDataService.SetAuthToken(authCode);
             storageService.SetProperty(AppSettingKey.IsAPIReachable, "true");
             navigationService.ToggleNavControls(true);
 

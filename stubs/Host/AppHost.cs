@@ -71,8 +71,8 @@ public sealed class AppHost : IDisposable
 
     private void Boot()
     {
-        Directory.CreateDirectory(options.DataFolder);
         // Android keeps an app's documents, where the crash log goes, in its data folder.
+        Directory.CreateDirectory(Path.Combine(options.DataFolder, "Documents"));
         Environment.SetEnvironmentVariable("HOME", options.DataFolder);
         // The device log, until the app configures its own logging.
         Serilog.Log.Logger = Serilog.LoggerConfigurationXamarinExtensions.AndroidLog(new Serilog.LoggerConfiguration().WriteTo).CreateLogger();

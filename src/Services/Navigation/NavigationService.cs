@@ -150,7 +150,7 @@ namespace fenrator.Services.Navigation
             // The working-driver check runs only when a stored auth code exists. It is awaited
             // before LoginMode or RestrictToDriver are read so an active driver skips those
             // checks.
-            if (authCode != null && await Task.Run(APIServiceShortcuts.IsDriverCurrentlyWorking))
+            if (!string.IsNullOrEmpty(authCode) && await Task.Run(APIServiceShortcuts.IsDriverCurrentlyWorking))
             {
                 // Initialize Driver Login
                 var navigationService = new NavigationService();
