@@ -107,6 +107,11 @@ public class BackgroundUpdateTripListJob : Job
                         changes = IdentifyVariances(todaysAssignedLocalList, todaysAssignedTrips);
                     }
 
+                    // What was fetched becomes the local copy that the next run compares against.
+                    storageService.DropAllTrips();
+                    storageService.SetTrips(newTripsList, tripListMode);
+                    storageService.SetTrips(todaysAssignedTrips, TripCategory.AssignedToday);
+
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         var mode = tripListMode;

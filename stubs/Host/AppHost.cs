@@ -498,6 +498,8 @@ public sealed class AppHost : IDisposable
 
             Thread.Sleep(20);
         }
+
+        Print($"[busy] ui {Ui.IsBusy}, requests {httpInFlight}, jobs {JobManager.Running}");
     }
 
     private void ShowScreen(bool force)

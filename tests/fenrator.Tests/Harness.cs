@@ -92,6 +92,20 @@ public sealed class Harness : IDisposable
 
     public bool WaitFor(string text, double seconds = 10) => (bool)hostType.GetMethod("WaitFor")!.Invoke(host, new object[] { text, seconds })!;
 
+    /// <summary>A setting as the app stored it, or null.</summary>
+    public string Setting(string name)
+    {
+        using var db = new SQLite.SQLiteConnection(DatabasePath);
+        return db.ExecuteScalar<string>("SELECT Value FROM Setting WHERE Name = ?", name);
+    }
+
+    /// <summary>Changes a setting in the app's store, as if the app had written it.</summary>
+    public void SetSetting(string name, string value)
+    {
+        using var db = new SQLite.SQLiteConnection(DatabasePath);
+        db.Execute("UPDATE Setting SET Value = ? WHERE Name = ?", value, name);
+    }
+
     /// <summary>Picks the company and logs in as the driver with the PIN.</summary>
     public void LogIn(string driver = "Alice Ng", string pin = "1234", string company = "DEMO")
     {
@@ -108,7 +122,7 @@ public sealed class Harness : IDisposable
     /// <summary>Loads the app and its libraries from the test's folder, apart from the framework's.</summary>
     private sealed class AppContextLoader : AssemblyLoadContext
     {
-        public AppContextLoader(string name) : base(name, isCollectible: true)
+        public AppContextLoader(string name) : base(name, isCollectible: false)
         {
         }
 
