@@ -148,6 +148,7 @@ public sealed class AppHost : IDisposable
             {
                 case "show": ShowScreen(force: true); return Since(start);
                 case "tap": Tap(argument); break;
+                case "pull": Pull(argument); break;
                 case "type": Type(argument); break;
                 case "pick": Pick(argument); break;
                 case "toggle": Toggle(argument); break;
@@ -222,6 +223,13 @@ public sealed class AppHost : IDisposable
 
     private void Tap(string target)
     {
+        // The hamburger button of a page in a flyout opens and closes the menu.
+        if (target == "menu" && Window.Page is FlyoutPage flyout)
+        {
+            Ui.Invoke(() => flyout.IsPresented = !flyout.IsPresented);
+            return;
+        }
+
         var element = Find(target, out var row);
         Ui.Invoke(() =>
         {
@@ -260,6 +268,17 @@ public sealed class AppHost : IDisposable
 
             throw new HostException($"nothing happens when {target} is tapped");
         });
+    }
+
+    /// <summary>A swipe down on a list that refreshes when pulled.</summary>
+    private void Pull(string name)
+    {
+        if (Find(name, out _) is not RefreshView refresh)
+        {
+            throw new HostException($"{name} cannot be pulled");
+        }
+
+        Ui.Invoke(() => refresh.IsRefreshing = true);
     }
 
     private void Type(string argument)

@@ -46,6 +46,11 @@ internal sealed class Screen
 
         var page = TopPage(window);
         hits.Add(new Hit(page, page.StyleId, $"{page.GetType().Name}: {page.Title}", 0));
+        if (window.Page is FlyoutPage && window.Navigation.ModalStack.Count == 0)
+        {
+            hits.Add(new Hit(window.Page, null, "[toolbar] menu", 1));
+        }
+
         foreach (var item in page.ToolbarItems)
         {
             hits.Add(new Hit(item, item.StyleId, $"[toolbar] {item.Text ?? (item.IconImageSource as FileImageSource)?.File}", 1));
@@ -142,6 +147,7 @@ internal sealed class Screen
         CheckBox check => $"[CheckBox] {(check.IsChecked ? "checked" : "unchecked")}",
         Picker picker => $"[Picker] {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)")} of {string.Join(" | ", picker.Items)}",
         ActivityIndicator { IsRunning: true } => "[busy]",
+        RefreshView refresh => refresh.IsRefreshing ? "[RefreshView] refreshing" : "[RefreshView]",
         Image { Source: FileImageSource source } => $"[Image] {source.File}",
         DrawingView drawing => $"[DrawingView] {drawing.Lines.Count} lines{(drawing.IsEnabled ? "" : " (disabled)")}",
         SKCanvasView canvas when canvas.Snapshot != null => $"[Canvas] {CenterColor(canvas)}",

@@ -1,0 +1,138 @@
+using Newtonsoft.Json.Linq;
+
+namespace fenrator.Tests;
+
+public class TripListTests
+{
+    private static Harness LoggedIn(Action<JObject> seed = null)
+    {
+        var app = Harness.Start(seed);
+        app.LogIn();
+        Assert.True(app.WaitFor("JORDAN SMITH"), app.Transcript + app.Log);
+        return app;
+    }
+
+    private static JObject Trip(Harness app, int id) => app.State.Trips.Single(t => (int)t["ID"]! == id);
+
+    [Fact]
+    public void ListShowsTheDriversTripsForToday()
+    {
+        using var app = LoggedIn();
+
+        var screen = app.Screen;
+        Assert.Contains("TripListAndDetailPage: ASSIGNED TODAY", screen);
+        Assert.Contains("[Label] Van 12", screen);
+        Assert.Contains("[Label] Sam Lee", screen);
+        Assert.Contains("[Label] RILEY JONES", screen);
+        Assert.Contains("[Label] RECEIVED", screen);
+        Assert.Contains("[Label] 9:15 AM", screen);
+        Assert.Contains("[Label] 40 Elm St, Springfield, IL 62701", screen);
+        Assert.DoesNotContain("MORGAN LEE", screen);
+        Assert.DoesNotContain("AVERY KING", screen);
+    }
+
+    [Fact]
+    public void ToolbarRefreshFetchesTheListAgain()
+    {
+        using var app = LoggedIn();
+        Trip(app, 1001)["ClientName"] = "Jordan Smythe";
+
+        app.Do("tap undo_icon.png");
+
+        Assert.Contains("JORDAN SMYTHE", app.Screen);
+    }
+
+    [Fact]
+    public void PullingTheListRefreshesIt()
+    {
+        using var app = LoggedIn();
+        Trip(app, 1001)["ClientName"] = "Jordan Smythe";
+
+        app.Do("pull Root");
+
+        Assert.Contains("JORDAN SMYTHE", app.Screen);
+        Assert.Contains("[RefreshView]  #Root", app.Screen);
+    }
+
+    [Fact]
+    public void SearchNarrowsTheList()
+    {
+        using var app = LoggedIn();
+
+        app.Do("type SearchBar riley");
+
+        Assert.Contains("RILEY JONES", app.Screen);
+        Assert.DoesNotContain("JORDAN SMITH", app.Screen);
+    }
+
+    [Fact]
+    public void CompletedTripsShowOnlyWhenAskedFor()
+    {
+        using var app = LoggedIn();
+
+        app.Do("tap Show Completed Trips");
+
+        Assert.Contains("MORGAN LEE", app.Screen);
+        Assert.Contains("[CheckBox] checked", app.Screen);
+    }
+
+    [Fact]
+    public void RowOpensTheTripAndBackReturnsToTheList()
+    {
+        using var app = LoggedIn();
+
+        app.Do("tap RILEY JONES");
+        Assert.Contains("[Label] Riley Jones", app.Screen);
+        Assert.Contains("#TripStatusPicker", app.Screen);
+
+        app.Do("back");
+        Assert.Contains("RILEY JONES", app.Screen);
+        Assert.DoesNotContain("#TripStatusPicker", app.Screen);
+    }
+
+    [Fact]
+    public void EmptyListSaysWhyAndRefreshesWhenTapped()
+    {
+        using var app = Harness.Start();
+        app.LogIn("Bob Ortiz", "2222");
+        Assert.True(app.WaitFor("You do not have a vehicle assigned."), app.Transcript + app.Log);
+        var calls = app.State.Calls.Count(c => c == "GetTripList");
+
+        app.Do("tap You do not have a vehicle assigned.");
+
+        Assert.True(app.State.Calls.Count(c => c == "GetTripList") > calls);
+    }
+
+    [Fact]
+    public void ChecklistWarningOpensTheChecklist()
+    {
+        using var app = LoggedIn();
+
+        app.Do("tap Please complete your vehicle checklist");
+
+        Assert.StartsWith("ChecklistPage: Pre-Assignment Checklist", app.Screen);
+    }
+
+    [Fact]
+    public void TripsAtOneStopAreGroupedAndExpand()
+    {
+        using var app = LoggedIn(seed =>
+        {
+            var second = (JObject)seed["Trips"]![0]!.DeepClone();
+            second["ID"] = 1009;
+            second["PickupTime"] = "08:35";
+            second["ClientName"] = "Drew Hall";
+            ((JArray)seed["Trips"]!).Add(second);
+        });
+
+        Assert.Contains("[Label] 2 ▼", app.Screen);
+        Assert.DoesNotContain("DREW HALL", app.Screen);
+
+        app.Do("tap 2 ▼");
+        Assert.Contains("DREW HALL", app.Screen);
+        Assert.Contains("[Label] 2 ▲", app.Screen);
+
+        app.Do("tap 2 ▲");
+        Assert.DoesNotContain("DREW HALL", app.Screen);
+    }
+}
