@@ -565,7 +565,7 @@ public sealed class AppHost : IDisposable
 
     private void OnPopupOpened(object sender, Popup popup) => Print($"[popup] {popup.GetType().Name}");
 
-    private void OnNotification(int id, Android.App.Notification n) => Print($"[notification] {n.Title} {n.Text}".Trim());
+    private void OnNotification(int id, Android.App.Notification n) => Print($"[notification] {(n.Title == null ? "" : n.Title + ": ")}{n.Text}");
 
     private void OnSound(Plugin.Maui.Audio.IAudioPlayer player) => Print($"[sound] {player.Duration:0.00} s");
 
