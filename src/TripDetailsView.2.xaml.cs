@@ -154,6 +154,16 @@ public partial class TripDetailsView
                     }
                 }
 
+                // No Show at the pickup and Completed at the drop off are refused farther away than
+                // the company's tolerance for them.
+                if (tripStatus is TripStatus.NoShow or TripStatus.Completed && IsFarFromStop(tripStatus))
+                {
+                    var noShow = tripStatus == TripStatus.NoShow;
+                    await new TooFarFromStopPopup((int)storageService.GetDoubleSetting(noShow ? CompanySettingKey.NoShowDistanceTolerance : CompanySettingKey.CompletedDistanceTolerance), noShow ? StopType.Pickup : StopType.Dropoff).ShowPopupAsync();
+                    ViewModel.SetSelectedTripStatus(selectedTrip.Status);
+                    return;
+                }
+
                 // The distance check uses the picked status, not the remapped one.
                 if (IsFarFromStop(tripStatus))
                 {

@@ -693,9 +693,16 @@ namespace fenrator
             {
                 case TripStatus.PickupArrived:
                 case TripStatus.DropoffArrived:
+                case TripStatus.NoShow:
+                case TripStatus.Completed:
                     // A negative threshold turns the check off. A threshold of 0 makes any
                     // distance greater than 0 count as far.
-                    double notAtStopDistanceThreshold = storageService.GetDoubleSetting("NotAtStopNotificationThreshold");
+                    double notAtStopDistanceThreshold = storageService.GetDoubleSetting(selectedTripStatus switch
+                    {
+                        TripStatus.NoShow => CompanySettingKey.NoShowDistanceTolerance,
+                        TripStatus.Completed => CompanySettingKey.CompletedDistanceTolerance,
+                        _ => "NotAtStopNotificationThreshold"
+                    });
                     if(notAtStopDistanceThreshold < 0)
                     {
                         // Do not check if distance check disabled.
@@ -721,7 +728,7 @@ namespace fenrator
 
                     // Arriving at pickup is checked against the pickup geocode, and arriving at
                     // dropoff against the dropoff geocode.
-                    var destinationCoordinates = GeocodedTrip.GeocodeFromString(selectedTripStatus == TripStatus.PickupArrived
+                    var destinationCoordinates = GeocodedTrip.GeocodeFromString(selectedTripStatus is TripStatus.PickupArrived or TripStatus.NoShow
                         ? this.ViewModel.Model.PickupGeocode
                         : this.ViewModel.Model.DropoffGeocode);
 

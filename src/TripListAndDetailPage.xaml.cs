@@ -344,7 +344,7 @@ public partial class TripListAndDetailPage : ContentPage
 
         try
         {
-            MessagingCenter.Unsubscribe<ArrivedAtLocationPopup, int>(this, "View");
+            MessagingCenter.Unsubscribe<ArrivedAtLocationPopup, int>(this, "ArrivedAtLocation");
             MessagingCenter.Unsubscribe<VarianceAlertPopup, int>(this, "ViewVariance");
             MessagingCenter.Unsubscribe<VarianceAlertPopup, int>(this, "CloseVariance");
         }

@@ -398,7 +398,9 @@ public sealed class AppHost : IDisposable
     {
         var values = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
         var reading = new GpsReading(new Position(values[0], values[1]), 5, DateTimeOffset.Now, 0, 0, values.Length > 2 ? values[2] : 0);
-        ((GpsManager)Services.GetRequiredService<IGpsManager>()).Report(reading).GetAwaiter().GetResult();
+        // The reading is handed over in the background, as a location service would; what it sets
+        // going (a popup, say) may outlive the handover.
+        Task.Run(() => ((GpsManager)Services.GetRequiredService<IGpsManager>()).Report(reading)).Wait(TimeSpan.FromSeconds(2));
     }
 
     /// <summary>A tap on a notification for the trip: Android brings the app forward with its intent.</summary>
