@@ -284,6 +284,12 @@ public sealed class AppHost : IDisposable
     private void Type(string argument)
     {
         var (name, text) = Split(argument);
+        if (name == "row")
+        {
+            var words = argument.Split(' ', 5);
+            (name, text) = (string.Join(' ', words.Take(4)), words.Length > 4 ? words[4] : "");
+        }
+
         var element = Find(name, out _);
         Ui.Invoke(() =>
         {
@@ -463,17 +469,28 @@ public sealed class AppHost : IDisposable
             var found = Ui.Invoke(() =>
             {
                 var hits = screen.Visible(Window);
-                var words = target.Split(' ');
-                if (words.Length == 3 && words[0] == "row" && int.TryParse(words[2], out var index))
+                var words = target.Split(' ', 4);
+                var name = target;
+                if (words.Length >= 3 && words[0] == "row" && int.TryParse(words[2], out var index))
                 {
-                    return hits.FirstOrDefault(h => h.Text == $"[row {words[1]} {index}]")?.Element;
+                    // "row LIST N" is the row; "row LIST N NAME" is a view in it.
+                    var start = hits.FindIndex(h => h.Text == $"[row {words[1]} {index}]");
+                    if (start < 0 || words.Length == 3)
+                    {
+                        return start < 0 ? null : hits[start].Element;
+                    }
+
+                    var depth = hits[start].Depth;
+                    hits = hits.Skip(start + 1).TakeWhile(h => h.Depth > depth).ToList();
+                    name = words[3];
                 }
 
-                return (hits.FirstOrDefault(h => h.Name == target)
-                    ?? hits.FirstOrDefault(h => h.Text.StartsWith($"[{target}]"))
-                    ?? hits.FirstOrDefault(h => string.Equals(h.Name, target, StringComparison.OrdinalIgnoreCase))
-                    ?? hits.FirstOrDefault(h => h.Text.EndsWith("] " + target, StringComparison.OrdinalIgnoreCase) || h.Text.EndsWith("] " + target + " (disabled)"))
-                    ?? hits.FirstOrDefault(h => h.Text.Contains(target, StringComparison.OrdinalIgnoreCase)))?.Element;
+
+                return (hits.FirstOrDefault(h => h.Name == name)
+                    ?? hits.FirstOrDefault(h => h.Text.StartsWith($"[{name}]"))
+                    ?? hits.FirstOrDefault(h => string.Equals(h.Name, name, StringComparison.OrdinalIgnoreCase))
+                    ?? hits.FirstOrDefault(h => h.Text.EndsWith("] " + name, StringComparison.OrdinalIgnoreCase) || h.Text.EndsWith("] " + name + " (disabled)"))
+                    ?? hits.FirstOrDefault(h => h.Text.Contains(name, StringComparison.OrdinalIgnoreCase)))?.Element;
             });
             if (found != null)
             {

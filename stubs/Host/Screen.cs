@@ -66,9 +66,9 @@ internal sealed class Screen
     /// <summary>The x:Name, or for a view built in code the field of its page or view that holds it.</summary>
     private static string NameOf(Element element)
     {
-        if (element.StyleId != null)
+        if ((element.StyleId ?? element.AutomationId ?? element.ClassId) is { } id)
         {
-            return element.StyleId;
+            return id;
         }
 
         for (var owner = element.Parent; owner != null; owner = owner.Parent)

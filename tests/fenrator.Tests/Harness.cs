@@ -106,6 +106,13 @@ public sealed class Harness : IDisposable
         db.Execute("UPDATE Setting SET Value = ? WHERE Name = ?", value, name);
     }
 
+    /// <summary>Removes a setting from the app's store.</summary>
+    public void DeleteSetting(string name)
+    {
+        using var db = new SQLite.SQLiteConnection(DatabasePath);
+        db.Execute("DELETE FROM Setting WHERE Name = ?", name);
+    }
+
     /// <summary>Picks the company and logs in as the driver with the PIN.</summary>
     public void LogIn(string driver = "Alice Ng", string pin = "1234", string company = "DEMO")
     {
