@@ -41,21 +41,12 @@ public class MultiloadViewModel : ViewModelBase
     public bool Cancelled { get; set; }
 
     /// <summary>
-    /// Ticks or clears every rider.
+    /// The select-all tick; the page ticks or clears the riders themselves.
     /// </summary>
     public bool AllOnboard
     {
         get => allOnboard;
-        set
-        {
-            if (SetProperty(ref allOnboard, value))
-            {
-                foreach (var entry in Entries)
-                {
-                    entry.Selected = value;
-                }
-            }
-        }
+        set => SetProperty(ref allOnboard, value);
     }
 
     public bool CanSelect => true;
@@ -75,7 +66,10 @@ public class MultiloadViewModel : ViewModelBase
     /// </summary>
     public bool NoShowsUnselected => new Services.Storage.StorageService().GetCompany()?.AllowNoShow == true && status == TripStatus.DropoffEnroute;
 
-    public bool SignaturesCollected => status == TripStatus.Completed;
+    /// <summary>
+    /// Past the ride to the drop off, the change asks for the signatures completing a trip needs.
+    /// </summary>
+    public bool SignaturesCollected => status > TripStatus.DropoffEnroute;
 
     public ICommand DriverSignatureSubmitted { get; }
 

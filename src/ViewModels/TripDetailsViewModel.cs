@@ -33,7 +33,7 @@ public class TripDetailsViewModel : ViewModelBase
                 company?.AllowReceived == true ? TripStatus.Received : trip.Status,
                 company?.AllowEnRoute == true ? TripStatus.PickupEnroute : trip.Status,
                 TripStatus.PickupArrived,
-                TripStatus.DropoffEnroute,
+                company?.AllowEnRoute == true ? TripStatus.DropoffEnroute : trip.Status,
                 TripStatus.DropoffArrived,
                 TripStatus.Completed,
                 company?.AllowNoShow == true ? TripStatus.NoShow : trip.Status,
