@@ -156,6 +156,7 @@ public sealed class AppHost : IDisposable
                 case "back": Back(); break;
                 case "answer": Answer(argument); break;
                 case "gps": Gps(argument); break;
+                case "network": Ui.Invoke(() => device.SetNetworkAccess(argument == "off" ? NetworkAccess.None : NetworkAccess.Internet)); break;
                 case "notify": Notify(int.Parse(argument, CultureInfo.InvariantCulture)); break;
                 case "pause": Pause(); break;
                 case "resume": Resume(); break;

@@ -94,6 +94,12 @@ internal sealed class Screen
             return;
         }
 
+        // A view on screen has been given its size, as the phone does when it first shows it.
+        if (element is View { Width: < 0 } shown and not (Microsoft.Maui.ILayout or IContentView))
+        {
+            ((IView)shown).Arrange(new Rect(0, 0, Math.Max(shown.WidthRequest, 0), Math.Max(shown.HeightRequest, 0)));
+        }
+
         var text = Describe(element);
         if (text != null)
         {
@@ -150,12 +156,18 @@ internal sealed class Screen
         RefreshView refresh => refresh.IsRefreshing ? "[RefreshView] refreshing" : "[RefreshView]",
         Image { Source: FileImageSource source } => $"[Image] {source.File}",
         DrawingView drawing => $"[DrawingView] {drawing.Lines.Count} lines{(drawing.IsEnabled ? "" : " (disabled)")}",
-        SKCanvasView canvas when canvas.Snapshot != null => $"[Canvas] {CenterColor(canvas)}",
+        SKCanvasView canvas => $"[Canvas] {CenterColor(canvas)}",
         _ => null
     };
 
     private static string CenterColor(SKCanvasView canvas)
     {
+        // A canvas on the screen has been painted at least once, as a device paints it when shown.
+        if (canvas.Snapshot == null)
+        {
+            canvas.InvalidateSurface();
+        }
+
         using var bitmap = SkiaSharp.SKBitmap.FromImage(canvas.Snapshot);
         var color = bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
         return $"#{color.Red:X2}{color.Green:X2}{color.Blue:X2}";

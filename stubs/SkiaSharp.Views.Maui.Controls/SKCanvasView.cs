@@ -65,8 +65,37 @@ namespace SkiaSharp.Views.Maui.Controls
 
         public event EventHandler<SKTouchEventArgs> Touch;
 
-        /// <summary>Repaints at once, at the laid-out size or else the requested one.</summary>
+        bool painting, invalidatedWhilePainting;
+
+        /// <summary>
+        /// Repaints at once, at the laid-out size or else the requested one; asked again while
+        /// painting, it paints once more after, so the last request shows.
+        /// </summary>
         public void InvalidateSurface()
+        {
+            if (painting)
+            {
+                invalidatedWhilePainting = true;
+                return;
+            }
+
+            painting = true;
+            try
+            {
+                do
+                {
+                    invalidatedWhilePainting = false;
+                    Paint();
+                }
+                while (invalidatedWhilePainting);
+            }
+            finally
+            {
+                painting = false;
+            }
+        }
+
+        void Paint()
         {
             var width = (int)(Width > 0 ? Width : WidthRequest > 0 ? WidthRequest : 1);
             var height = (int)(Height > 0 ? Height : HeightRequest > 0 ? HeightRequest : 1);

@@ -103,7 +103,7 @@ public sealed class Harness : IDisposable
     public void SetSetting(string name, string value)
     {
         using var db = new SQLite.SQLiteConnection(DatabasePath);
-        db.Execute("UPDATE Setting SET Value = ? WHERE Name = ?", value, name);
+        db.Execute("INSERT OR REPLACE INTO Setting (Name, Value) VALUES (?, ?)", name, value);
     }
 
     /// <summary>Removes a setting from the app's store.</summary>
