@@ -19,6 +19,7 @@ public partial class PunchesView : ContentPage
             Microsoft.Maui.Controls.Application.Current.UserAppTheme = Microsoft.Maui.ApplicationModel.AppTheme.Light;
 			
 		InitializeComponent();
+		PunchesListView.ItemTemplate = new DataTemplate(CreatePunchItemView);
 		BindingContext = viewModel;
 	}
 
