@@ -17,7 +17,7 @@ public class TripListTests
     [Fact]
     public void ListShowsTheDriversTripsForToday()
     {
-        using var app = LoggedIn();
+        using var app = LoggedIn(seed => seed["Trips"]![2]!["PickupTime"] = "13:05");
 
         var screen = app.Screen;
         Assert.Contains("TripListAndDetailPage: ASSIGNED TODAY", screen);
@@ -26,6 +26,7 @@ public class TripListTests
         Assert.Contains("[Label] RILEY JONES", screen);
         Assert.Contains("[Label] RECEIVED", screen);
         Assert.Contains("[Label] 9:15 AM", screen);
+        Assert.Contains("[Label] 1:05 PM", screen);
         Assert.Contains("[Label] 40 Elm St, Springfield, IL 62701", screen);
         Assert.DoesNotContain("MORGAN LEE", screen);
         Assert.DoesNotContain("AVERY KING", screen);
