@@ -18,6 +18,7 @@ public class BackgroundTests
     public void GpsReadingIsStoredAsThePosition()
     {
         using var app = LoggedIn();
+        Assert.Contains("[notification] VelreVo: Keeping your trip details and location up to date. Logout to stop.", app.Transcript);
 
         app.Do("gps 39.79 -89.64 12");
 
