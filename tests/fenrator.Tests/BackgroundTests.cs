@@ -6,13 +6,7 @@ public class BackgroundTests
 {
     private const string Banner = "Your app is not reporting a location.";
 
-    private static Harness LoggedIn()
-    {
-        var app = Harness.Start(seed => seed["Companies"]![0]!["AllowVehicleChecklist"] = false);
-        app.LogIn();
-        Assert.True(app.WaitFor("JORDAN SMITH"), app.Transcript + app.Log);
-        return app;
-    }
+    private static Harness LoggedIn() => Harness.LoggedIn(seed => seed["Companies"]![0]!["AllowVehicleChecklist"] = false);
 
     [Fact]
     public void GpsReadingIsStoredAsThePosition()

@@ -134,7 +134,7 @@ public class ChecklistTests
 
         var reading = app.State.OdometerReadings.Single();
         Assert.Equal((48222m, 1001, "P"), ((decimal)reading["Reading"]!, (int)reading["TripID"]!, (string)reading["StopType"]!));
-        Assert.Equal(3, (int)app.State.Trips.Single(t => (int)t["ID"]! == 1001)["Status"]!);
+        Assert.Equal(3, (int)app.Trip(1001)["Status"]!);
     }
 
     [Fact]
@@ -148,7 +148,7 @@ public class ChecklistTests
         Assert.Contains("[DrawingView] 0 lines  #ClientSignaturePadView", app.Screen);
         app.Do("tap ClientUnableToSignButton", "draw DriverSignaturePadView", "tap SubmitButton", "run OfflineDataSync");
 
-        var trip = app.State.Trips.Single(t => (int)t["ID"]! == 1001);
+        var trip = app.Trip(1001);
         Assert.True((bool)trip["HasClientSignature"]! && (bool)trip["HasDriverSignature"]!);
         Assert.Equal(new[] { "Client", "Driver" }, app.State.Signatures.Select(s => (string)s["Kind"]!).OrderBy(k => k).ToArray());
     }

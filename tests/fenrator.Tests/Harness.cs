@@ -52,6 +52,18 @@ public sealed class Harness : IDisposable
         return new Harness(server, dataFolder, phone);
     }
 
+    /// <summary>Starts as <see cref="Start"/> and logs Alice in, her trip list on screen.</summary>
+    public static Harness LoggedIn(Action<JObject> seed = null)
+    {
+        var app = Start(seed);
+        app.LogIn();
+        Assert.True(app.WaitFor("JORDAN SMITH"), app.Transcript + app.Log);
+        return app;
+    }
+
+    /// <summary>The server's copy of the trip.</summary>
+    public JObject Trip(int id) => State.Trips.Single(t => (int)t["ID"]! == id);
+
     /// <summary>Stops the app and starts it again on the same data, as a new process would.</summary>
     public void Restart()
     {

@@ -26,7 +26,7 @@ public class SharedRideTests
         return app;
     }
 
-    private static int Status(Harness app, int id) => (int)app.State.Trips.Single(t => (int)t["ID"]! == id)["Status"]!;
+    private static int Status(Harness app, int id) => (int)app.Trip(id)["Status"]!;
 
     [Fact]
     public void StatusChangeAppliesToTheRidersTicked()

@@ -4,21 +4,11 @@ namespace fenrator.Tests;
 
 public class TripChangeTests
 {
-    private static Harness LoggedIn(Action<JObject> seed = null)
-    {
-        var app = Harness.Start(seed);
-        app.LogIn();
-        Assert.True(app.WaitFor("JORDAN SMITH"), app.Transcript + app.Log);
-        return app;
-    }
-
-    private static JObject Trip(Harness app, int id) => app.State.Trips.Single(t => (int)t["ID"]! == id);
-
     [Fact]
     public void ChangedTripIsFlaggedWithASoundAndAPopupThatOpensIt()
     {
-        using var app = LoggedIn();
-        Trip(app, 1002)["PickupTime"] = "09:20";
+        using var app = Harness.LoggedIn();
+        app.Trip(1002)["PickupTime"] = "09:20";
 
         var output = app.Do("run UpdateTripList");
 
@@ -32,9 +22,9 @@ public class TripChangeTests
     [Fact]
     public void AddedAndRemovedTripsAreReported()
     {
-        using var app = LoggedIn();
-        Trip(app, 1005)["DriverID"] = 101;
-        Trip(app, 1001)["DriverID"] = null;
+        using var app = Harness.LoggedIn();
+        app.Trip(1005)["DriverID"] = 101;
+        app.Trip(1001)["DriverID"] = null;
 
         app.Do("run UpdateTripList");
 
@@ -49,7 +39,7 @@ public class TripChangeTests
     [Fact]
     public void UnchangedListRaisesNoAlert()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
 
         var output = app.Do("run UpdateTripList");
 
@@ -60,9 +50,9 @@ public class TripChangeTests
     [Fact]
     public void MutedAppAlertsWithoutSound()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
         app.Do("tap menu", "toggle MuteNotificationsSwitch", "tap menu");
-        Trip(app, 1002)["PickupTime"] = "09:20";
+        app.Trip(1002)["PickupTime"] = "09:20";
 
         var output = app.Do("run UpdateTripList");
 
@@ -74,9 +64,9 @@ public class TripChangeTests
     [Fact]
     public void InTheBackgroundChangesPostNotificationsThatOpenTheTrip()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
         app.Do("pause");
-        Trip(app, 1002)["PickupTime"] = "09:20";
+        app.Trip(1002)["PickupTime"] = "09:20";
 
         var output = app.Do("run UpdateTripList");
 
@@ -88,9 +78,9 @@ public class TripChangeTests
     [Fact]
     public void RefusedSaveShowsAnErrorRowThatOpensTheTrip()
     {
-        using var app = LoggedIn(seed => seed["Companies"]![0]!["AllowVehicleChecklist"] = false);
+        using var app = Harness.LoggedIn(seed => seed["Companies"]![0]!["AllowVehicleChecklist"] = false);
         app.Do("tap JORDAN SMITH");
-        Trip(app, 1001)["DriverID"] = 104;
+        app.Trip(1001)["DriverID"] = 104;
 
         app.Do("pick TripStatusPicker Received", "run UpdateTripList", "tap X", "back");
 

@@ -19,8 +19,6 @@ public class TripDetailsTests
         return app;
     }
 
-    private static JObject Trip(Harness app, int id) => app.State.Trips.Single(t => (int)t["ID"]! == id);
-
     private static int[] Statuses(Harness app, int id) =>
         app.State.StatusEvents.Where(e => (int)e["TripID"]! == id).Select(e => (int)e["Status"]!).ToArray();
 
@@ -45,7 +43,7 @@ public class TripDetailsTests
         Assert.Contains("Verify Completed Trip: Are you sure you want to complete this trip?", output);
         app.Do("answer Yes");
 
-        Assert.Equal(6, (int)Trip(app, 1001)["Status"]!);
+        Assert.Equal(6, (int)app.Trip(1001)["Status"]!);
     }
 
     [Fact]
@@ -68,7 +66,7 @@ public class TripDetailsTests
         Assert.Contains("Verify No Show Trip", app.Do("pick TripStatusPicker No Show"));
         app.Do("answer Yes");
 
-        Assert.Equal(7, (int)Trip(app, 1001)["Status"]!);
+        Assert.Equal(7, (int)app.Trip(1001)["Status"]!);
     }
 
     [Fact]
@@ -78,7 +76,7 @@ public class TripDetailsTests
 
         app.Do("pick TripStatusPicker Pending");
 
-        Assert.Equal(0, (int)Trip(app, 1002)["Status"]!);
+        Assert.Equal(0, (int)app.Trip(1002)["Status"]!);
     }
 
     [Fact]
@@ -105,7 +103,7 @@ public class TripDetailsTests
 
         app.Do("tap Reject Trip");
 
-        Assert.Null((int?)Trip(app, 1001)["DriverID"]);
+        Assert.Null((int?)app.Trip(1001)["DriverID"]);
         Assert.DoesNotContain("JORDAN SMITH", app.Screen);
         app.Do("run UpdateTripList");
         Assert.DoesNotContain("JORDAN SMITH", app.Screen);
@@ -124,7 +122,7 @@ public class TripDetailsTests
         app.Do("tap JORDAN SMITH");
 
         Assert.Contains("Cannot reject trip: The ability to reject this trip has expired.", app.Do("tap Reject Trip"));
-        Assert.Equal(101, (int?)Trip(app, 1001)["DriverID"]);
+        Assert.Equal(101, (int?)app.Trip(1001)["DriverID"]);
     }
 
     [Fact]
@@ -136,7 +134,7 @@ public class TripDetailsTests
 
         app.Do("tap TAYLOR GREEN", "tap TakeTripButton", "answer Yes");
 
-        Assert.Equal(101, (int?)Trip(app, 1005)["DriverID"]);
+        Assert.Equal(101, (int?)app.Trip(1005)["DriverID"]);
     }
 
     [Fact]
@@ -150,8 +148,8 @@ public class TripDetailsTests
 
         app.Do("type SearchBar am-12", "tap AM-12 Run", "answer Yes");
 
-        Assert.Equal(1, (int?)Trip(app, 1008)["AssignmentID"]);
-        Assert.Equal(101, (int?)Trip(app, 1008)["DriverID"]);
+        Assert.Equal(1, (int?)app.Trip(1008)["AssignmentID"]);
+        Assert.Equal(101, (int?)app.Trip(1008)["DriverID"]);
     }
 
     [Fact]

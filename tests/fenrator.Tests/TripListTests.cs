@@ -4,20 +4,10 @@ namespace fenrator.Tests;
 
 public class TripListTests
 {
-    private static Harness LoggedIn(Action<JObject> seed = null)
-    {
-        var app = Harness.Start(seed);
-        app.LogIn();
-        Assert.True(app.WaitFor("JORDAN SMITH"), app.Transcript + app.Log);
-        return app;
-    }
-
-    private static JObject Trip(Harness app, int id) => app.State.Trips.Single(t => (int)t["ID"]! == id);
-
     [Fact]
     public void ListShowsTheDriversTripsForToday()
     {
-        using var app = LoggedIn(seed => seed["Trips"]![2]!["PickupTime"] = "13:05");
+        using var app = Harness.LoggedIn(seed => seed["Trips"]![2]!["PickupTime"] = "13:05");
 
         var screen = app.Screen;
         Assert.Contains("TripListAndDetailPage: ASSIGNED TODAY", screen);
@@ -35,8 +25,8 @@ public class TripListTests
     [Fact]
     public void ToolbarRefreshFetchesTheListAgain()
     {
-        using var app = LoggedIn();
-        Trip(app, 1001)["ClientName"] = "Jordan Smythe";
+        using var app = Harness.LoggedIn();
+        app.Trip(1001)["ClientName"] = "Jordan Smythe";
 
         app.Do("tap undo_icon.png");
 
@@ -46,8 +36,8 @@ public class TripListTests
     [Fact]
     public void PullingTheListRefreshesIt()
     {
-        using var app = LoggedIn();
-        Trip(app, 1001)["ClientName"] = "Jordan Smythe";
+        using var app = Harness.LoggedIn();
+        app.Trip(1001)["ClientName"] = "Jordan Smythe";
 
         app.Do("pull Root");
 
@@ -58,7 +48,7 @@ public class TripListTests
     [Fact]
     public void SearchNarrowsTheList()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
 
         app.Do("type SearchBar riley");
 
@@ -69,7 +59,7 @@ public class TripListTests
     [Fact]
     public void CompletedTripsShowOnlyWhenAskedFor()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
 
         app.Do("tap Show Completed Trips");
 
@@ -80,7 +70,7 @@ public class TripListTests
     [Fact]
     public void RowOpensTheTripAndBackReturnsToTheList()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
 
         app.Do("tap RILEY JONES");
         Assert.Contains("[Label] Riley Jones", app.Screen);
@@ -107,7 +97,7 @@ public class TripListTests
     [Fact]
     public void ChecklistWarningOpensTheChecklist()
     {
-        using var app = LoggedIn();
+        using var app = Harness.LoggedIn();
 
         app.Do("tap Please complete your vehicle checklist");
 
@@ -117,7 +107,7 @@ public class TripListTests
     [Fact]
     public void TripsAtOneStopAreGroupedAndExpand()
     {
-        using var app = LoggedIn(seed =>
+        using var app = Harness.LoggedIn(seed =>
         {
             var second = (JObject)seed["Trips"]![0]!.DeepClone();
             second["ID"] = 1009;
