@@ -230,8 +230,13 @@ public partial class TripListViewModel : ViewModelBase
         var grouped = new HashSet<int>();
         foreach (var row in AllAvailableTrips.ToList())
         {
+            if (row.IsTrip && grouped.Contains(row.ID))
+            {
+                continue;
+            }
+
             row.IsVisible = false;
-            if (row.IsTrip && (!IsShownByFilters(row) || grouped.Contains(row.ID)))
+            if (row.IsTrip && !IsShownByFilters(row))
             {
                 continue;
             }

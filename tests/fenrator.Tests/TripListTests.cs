@@ -123,7 +123,9 @@ public class TripListTests
         Assert.Contains("DREW HALL", app.Screen);
         Assert.Contains("[Label] 2 ▲", app.Screen);
 
-        app.Do("tap 2 ▲");
+        app.Do("tap DREW HALL");
+        Assert.Contains("[Label] Drew Hall", app.Screen);
+        app.Do("back", "tap 2 ▲");
         Assert.DoesNotContain("DREW HALL", app.Screen);
     }
 }
