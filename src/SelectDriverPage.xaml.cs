@@ -24,7 +24,7 @@ public partial class SelectDriverPage : ContentPage
     public static SelectDriverPage GetInstance() => instance ??= new SelectDriverPage(1);
 
     /// <summary>
-    /// Loads the list from the dispatch service for the current company.
+    /// Loads the list from the dispatch service for the current company, each time the page is shown.
     /// </summary>
     public async void PopulateDriversList()
     {
@@ -38,6 +38,12 @@ public partial class SelectDriverPage : ContentPage
         catch (Exception ex) when (ex.LogAndCatch())
         {
         }
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        PopulateDriversList();
     }
 
     /// <summary>

@@ -125,6 +125,16 @@ public class LoginTests
     }
 
     [Fact]
+    public void CancelOnThePhonesPinPageListsTheCompanysDrivers()
+    {
+        using var app = Harness.Start(phone: "15555215554");
+        app.Do("type Entry PINX", "tap Continue", "answer Yes", "tap BackButton");
+
+        Assert.True(app.WaitFor("Evan Ross"), app.Transcript + app.Log);
+        Assert.StartsWith("SelectDriverPage", app.Screen);
+    }
+
+    [Fact]
     public void UnknownPhoneNumberFallsBackToTheDriverGrid()
     {
         using var app = Harness.Start(phone: "5559990000");
@@ -169,6 +179,19 @@ public class LoginTests
 
         Assert.NotEqual(token, app.Setting("AuthCode"));
         Assert.Contains("JORDAN SMITH", app.Screen);
+    }
+
+    [Fact]
+    public void RenewedTokenReachesTheMobileDataService()
+    {
+        using var app = Harness.Start(seed => seed["Companies"]![0]!["AllowVehicleChecklist"] = false);
+        app.LogIn("Dana Quinn", "4444");
+        app.WaitFor("QUINN ADAMS");
+
+        app.State.ExpireSessions();
+        app.Do("run UpdateTripList", "tap QUINN ADAMS", "tap Select Assignment");
+
+        Assert.True(app.WaitFor("AM-12 Run"), app.Transcript + app.Log);
     }
 
     [Fact]

@@ -1079,6 +1079,7 @@ namespace fenrator.Services.API
                     {
                         if (storageService.SetProperty(CodeSettingKey.AuthCodeKey, token.ToString()) >= 0)
                         {
+                            App.MobileDataService.SetAuthToken(token);
                             return true;
                         }
                     }

@@ -198,14 +198,12 @@ namespace fenrator.Services.Navigation
             if (authedCompany.LoginMode == CompanyLoginModeValue.UseAlternateGrid)
             {
                 var page = SelectDriverPageAlternate.GetInstance();
-                // GetInstance returns a shared page, so the list is filled again on every visit to
-                // stay current.
-                page.PopulateDriversList();
+                // GetInstance returns a shared page, which fills its list again each time it is
+                // shown to stay current.
                 return page;
             }
 
             var parameterPage = SelectDriverPage.GetInstance();
-            parameterPage.PopulateDriversList();
             return parameterPage;
         }
 
