@@ -34,8 +34,11 @@ public partial class TripDetailsView
         try
         {
             var apiService = new APIService<string>();
+            ViewModel.IsProcessing = true;
+            navigationService.ToggleNavControls(false);
+
             // The pre-assignment checklist must be done before any status change. The driver is
-            // sent to it instead, and the picker is left as it was.
+            // sent to it instead, and the picker goes back to the trip's status.
             if (new ChecklistOdometerSettings(storageService).VehicleChecklistRequired(VehicleChecklistType.PreAssignment) &&
                 !storageService.GetBooleanSetting(EmptyTripListSettingKey.PreChecklistCompleteKey))
             {
@@ -49,11 +52,9 @@ public partial class TripDetailsView
                     storageService);
 
                 navigationService.NavigateToContentPage(new ChecklistPage(VehicleChecklistType.PreAssignment, checklist));
+                ViewModel.SetSelectedTripStatus(ViewModel.Model.Status);
                 return;
             }
-
-            ViewModel.IsProcessing = true;
-            navigationService.ToggleNavControls(false);
 
             var picker = (Picker)sender;
             var company = storageService.GetCompany();
@@ -128,6 +129,7 @@ public partial class TripDetailsView
                             {
                                 await (Microsoft.Maui.Controls.Application.Current?.MainPage?.DisplayAlert("Error", "Please make sure to enter an odometer reading for Arrived at Pickup prior to moving on.", "OK")
                                     ?? Task.CompletedTask);
+                                ViewModel.SetSelectedTripStatus(selectedTrip.Status);
                                 return;
                             }
                             break;
@@ -137,6 +139,7 @@ public partial class TripDetailsView
                             { 
                                 await (Microsoft.Maui.Controls.Application.Current?.MainPage.DisplayAlert("Error", "Please be sure to enter an odometer reading for Arrived at Pickup and Arrived at Dropoff prior to moving on.", "OK")
                                     ?? Task.CompletedTask);
+                                ViewModel.SetSelectedTripStatus(selectedTrip.Status);
                                 return;
                             }
                             break;
@@ -146,6 +149,7 @@ public partial class TripDetailsView
                             {
                                 await (Microsoft.Maui.Controls.Application.Current?.MainPage.DisplayAlert("Error", "Please be sure to enter an odometer reading for Arrived at Pickup and Arrived at Dropoff prior to completing this trip.", "OK")
                                     ?? Task.CompletedTask);
+                                ViewModel.SetSelectedTripStatus(selectedTrip.Status);
                                 return;
                             }
                             break;

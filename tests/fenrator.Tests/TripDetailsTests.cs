@@ -70,6 +70,22 @@ public class TripDetailsTests
     }
 
     [Fact]
+    public void RefusedChangePutsThePickerBackOnTheTripsStatus()
+    {
+        using var app = OnTrip(company => company["RequireTripOdometerReading"] = true);
+
+        Assert.Contains("prior to completing this trip.", app.Do("pick TripStatusPicker Completed", "answer OK"));
+        Assert.Contains("[Picker] Pending of", app.Screen);
+
+        app.Do("tap Next");
+        Assert.Equal(new[] { 1 }, Statuses(app, 1001));
+
+        app.Trip(1001)["Status"] = 0; // the local status holds over the server's for a while
+        app.Do("run UpdateTripList", "back");
+        Assert.Matches(@"JORDAN SMITH\s+\[Label\] RECEIVED", app.Screen);
+    }
+
+    [Fact]
     public void StatusCanGoBack()
     {
         using var app = OnTrip(trip: "RILEY JONES");

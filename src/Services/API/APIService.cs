@@ -709,7 +709,7 @@ namespace fenrator.Services.API
             if (t != null)
             {
                 string lastTripTimeSettingKey = tripId.ToString() + "time";
-                storageService.SetProperty(tripId.ToString(), t.Status.ToString());
+                storageService.SetProperty(tripId.ToString(), ((int)t.Status).ToString());
                 storageService.SetProperty(lastTripTimeSettingKey, DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
