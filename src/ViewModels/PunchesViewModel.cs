@@ -178,8 +178,8 @@ public partial class PunchesViewModel : ViewModelBase
             var punch1 = GetPunchTime(punches, i);
             var punch2 = GetPunchTime(punches, i + 1);
 
-            // True only for the pair that starts two from the end.
-            var isCurrentPunch = i == punches.Length - 2;
+            // True for the last pair, whether it is closed or still open.
+            var isCurrentPunch = i >= punches.Length - 2;
 
             var punch = new PunchItemViewModel(punch1, punch2, isCurrentPunch);
 

@@ -28,7 +28,8 @@ public class PunchesTests
 
         var screen = app.Screen;
         Assert.Contains("Your current shift is today at 12:00 AM to 11:59 PM.", screen);
-        Assert.Contains("[Label] In:\n       [Label] 6:02 AM\n       [Label] Out:\n       [Label] MISSING", screen.ReplaceLineEndings("\n"));
+        Assert.Contains("[Label] In:\n       [Label] 6:02 AM\n       [Label] Out:\n       [Label] --:--", screen.ReplaceLineEndings("\n"));
+        Assert.Contains("[Label] In  #PunchInStatusLabel", screen);
     }
 
     [Fact]
@@ -41,7 +42,8 @@ public class PunchesTests
 
         Assert.Equal(new[] { "I" }, ServerPunches(app));
         Assert.Contains("[row PunchesListView 0]", app.Screen);
-        Assert.Contains("[Label] MISSING", app.Screen);
+        Assert.DoesNotContain("[Label] MISSING", app.Screen);
+        Assert.Contains("[Label] In  #PunchInStatusLabel", app.Screen);
     }
 
     [Fact]
@@ -53,6 +55,7 @@ public class PunchesTests
 
         Assert.Equal(new[] { "I", "O" }, ServerPunches(app));
         Assert.DoesNotContain("[Label] MISSING", app.Screen);
+        Assert.Contains("[Label] Out  #PunchInStatusLabel", app.Screen);
         Assert.DoesNotContain("[Label] 0.00 Hours", app.Screen);
     }
 
