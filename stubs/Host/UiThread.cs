@@ -110,10 +110,11 @@ public sealed class UiThread : IDispatcher, IDispatcherProvider, IDisposable
             }
             catch (Exception ex)
             {
-                // An exception thrown on the UI thread and not handled crashes the app on a phone;
-                // here it is kept for the host to report.
+                // An exception thrown on the UI thread and not handled crashes the app on a phone,
+                // after Android hands it to the app's handler; here it is also kept for the host to report.
                 LastError = ex;
                 Console.Error.WriteLine($"E/UI: {ex}");
+                Android.Runtime.AndroidEnvironment.RaiseThrowable(ex);
             }
             finally
             {

@@ -29,7 +29,8 @@ public class StartTests
     {
         using var app = Harness.Start();
 
-        app.InApp("fenrator.Stubs.Packages", "Android.Runtime.AndroidEnvironment", "RaiseThrowable", new Exception("boom"));
+        app.InApp("Microsoft.Maui.Essentials", "Microsoft.Maui.ApplicationModel.MainThread", "BeginInvokeOnMainThread", (Action)(() => throw new Exception("boom")));
+        app.Do("wait 0");
 
         var crashLog = Directory.GetFiles(app.DataFolder, "fenrator.unhandledexception.log", SearchOption.AllDirectories).Single();
         Assert.Contains("boom", File.ReadAllText(crashLog));

@@ -1,3 +1,5 @@
+// Stand-in for MauiIcons.Core (not served here): IconControl, which gives a font's icon by its
+// glyph name as an image source.
 namespace MauiIcons.Core
 {
     /// <summary>
