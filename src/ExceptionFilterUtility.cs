@@ -23,9 +23,14 @@ public static class ExceptionFilterUtility
         // returned.
         if (threadsInErrorHandlingState.TryAdd(threadId, false))
         {
-            action();
-            // If the action throws, this removal never runs and the thread stays marked.
-            threadsInErrorHandlingState.Remove(threadId, out var _);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                threadsInErrorHandlingState.Remove(threadId, out var _);
+            }
         }
         return true;
     }
@@ -36,8 +41,14 @@ public static class ExceptionFilterUtility
 
         if (threadsInErrorHandlingState.TryAdd(threadId, false))
         {
-            action();
-            threadsInErrorHandlingState.Remove(threadId, out var _);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                threadsInErrorHandlingState.Remove(threadId, out var _);
+            }
         }
         return false;
     }

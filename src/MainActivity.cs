@@ -90,6 +90,9 @@ namespace fenrator
 
         protected override void OnDestroy()
         {
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomainOnUnhandledException;
+            TaskScheduler.UnobservedTaskException -= TaskSchedulerOnUnobservedTaskException;
+            AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironmentOnUnhandledException;
             // An IllegalStateException from base teardown is logged and swallowed instead of
             // crashing the app.
             try
@@ -220,8 +223,14 @@ namespace fenrator
             base.OnStop();
 
             // This flushes buffered Serilog events on every stop, since the process may be killed
-            // while in the background.
+            // while in the background. It closes the logger, which OnRestart sets up again.
             Serilog.Log.CloseAndFlush();
+        }
+
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            App.ConfigureLogging(x => x.WriteTo.AndroidLog());
         }
 
         static void CurrentDomainOnUnhandledException(object sender, System.UnhandledExceptionEventArgs unhandledExceptionEventArgs)

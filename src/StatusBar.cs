@@ -64,9 +64,9 @@ namespace fenrator
                 {
                     intent.PutExtra("tripID", variance.ID);
                 }
-                // Request code 0 with UpdateCurrent means every notification shares one pending
-                // intent, and a tap opens the trip from the latest notification.
-                var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+                // The trip id is the request code, so each trip's notification keeps its own
+                // pending intent and a tap opens that trip.
+                var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, variance.ID, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 NotificationCompat.Builder builder;
                 if ((int)Build.VERSION.SdkInt >= 25)

@@ -140,8 +140,9 @@ namespace fenrator.BackgroundJobs
 
 
                 var outboundsToSend = GetLatestOutbounds(priorityType);
-                // Loops until storage holds no unsent requests of this priority. A failed post
-                // only stops the loop when the API is also unreachable.
+                var failedIds = new HashSet<int>();
+                // Loops until storage holds no unsent requests of this priority that have not
+                // failed in this run. A failed post stops the loop when the API is also unreachable.
                 while (outboundsToSend.Length > 0)
                 {
                     for (int i = 0; i < outboundsToSend.Length; i++)
@@ -152,7 +153,8 @@ namespace fenrator.BackgroundJobs
                         if (!success)
                         {
                             // A failed post with the API still reachable moves on to the next
-                            // request.
+                            // request; it is tried again on the next run.
+                            failedIds.Add(outbound.ID);
                             isAPIReachable = await apiService.IsEndpointReachable(ApiEndPoint.TestConnection);
                             if (!isAPIReachable)
                             {
@@ -161,7 +163,7 @@ namespace fenrator.BackgroundJobs
                         }
                     }
 
-                    outboundsToSend = GetLatestOutbounds(priorityType);
+                    outboundsToSend = GetLatestOutbounds(priorityType).Where(o => !failedIds.Contains(o.ID)).ToArray();
                 }
 
                 return true;

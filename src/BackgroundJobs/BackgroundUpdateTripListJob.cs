@@ -149,8 +149,9 @@ public class BackgroundUpdateTripListJob : Job
                         string? nextStop = null;
                         Trip? nextStopTrip = null;
                         bool isPickup = false;
-                        // if I'm currently viewing, use the assigned trips so that I don't create an active trip
-                        foreach (var currentTrip in todaysAssignedTrips ?? newTripsList)
+                        // if I'm currently viewing, use the assigned trips so that I don't create an active trip;
+                        // another category whose assigned fetch failed has no next stop
+                        foreach (var currentTrip in todaysAssignedTrips ?? (tripListMode == TripCategory.AssignedToday ? newTripsList : new List<Trip>()))
                         {
                             switch (currentTrip.Status)
                             {

@@ -67,6 +67,7 @@ namespace fenrator.Data
                     // Two attempts in total; the second failure is rethrown to the caller.
                     for (int retryCount = 0; retryCount < maxRetries; retryCount++)
                     {
+                        SQLiteConnection? newConnection = null;
                         try
                         {
                             System.Diagnostics.Debug.WriteLine($"Attempt {retryCount + 1} to open database connection");
@@ -76,7 +77,7 @@ namespace fenrator.Data
                             // DateTime and TimeSpan are stored as ticks, so changing these options
                             // breaks reading values already stored.
                             var connString = new SQLiteConnectionString(dbPath, flags, storeDateTimeAsTicks: true, dateTimeStringFormat: "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff", storeTimeSpanAsTicks: true);
-                            var newConnection = new SQLiteConnection(connString);
+                            newConnection = new SQLiteConnection(connString);
                             // CreateTable is idempotent and adds new columns to existing tables,
                             // so running it on every open keeps the schema current.
                             newConnection.CreateTable<Setting>();
@@ -95,6 +96,8 @@ namespace fenrator.Data
                         }
                         catch (Exception ex) when (ex.LogDetailAndCatch())
                         {
+                            // The failed connection is closed so its file handle is not kept.
+                            newConnection?.Dispose();
                             System.Diagnostics.Debug.WriteLine($"Database connection creation failed: {ex.Message}");
                             System.Diagnostics.Debug.WriteLine($"Exception details on attempt {retryCount + 1}: {ex}");
 

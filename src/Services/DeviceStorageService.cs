@@ -9,8 +9,8 @@ namespace fenrator.Services
 
         public double GetRemainingStorageSpaceKB()
         {
-            // Measures free space on the system root partition, not app storage, in KB.
-            var usableSpace = (double)Android.OS.Environment.RootDirectory.UsableSpace / 1024;
+            // Measures free space on the data partition, where the app stores its data, in KB.
+            var usableSpace = (double)Android.OS.Environment.DataDirectory.UsableSpace / 1024;
             return usableSpace;
         }
     }

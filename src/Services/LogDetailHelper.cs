@@ -83,20 +83,20 @@ namespace fenrator.Services
         public static string AppendDeviceAndExceptionDetailToMessage(Exception ex, List<object> properties, string message = null)
         {
 
-            var m = AppendExceptionDetailToMessage(ex, properties, AppendBasicsToMessage(properties, message));
+            // AppendExceptionDetailToMessage adds the basics itself, except for a null exception.
+            var m = ex is null ? AppendBasicsToMessage(properties, message) : AppendExceptionDetailToMessage(ex, properties, message);
             return AppendDeviceDetailToMessageAsync(properties, true, message: m).GetAwaiter().GetResult();
         }
 
         public static Task<string> AppendDeviceAndExceptionDetailToMessageAsync(Exception ex, List<object> properties, string message = null)
         {
-            var m = AppendExceptionDetailToMessage(ex, properties, AppendBasicsToMessage(properties, message));
+            var m = ex is null ? AppendBasicsToMessage(properties, message) : AppendExceptionDetailToMessage(ex, properties, message);
             return AppendDeviceDetailToMessageAsync(properties, false, message: m);
         }
 
         /// <summary>
         /// A null exception returns the message unchanged and adds no properties. Otherwise basics
-        /// are appended here again, so callers that already added basics get UTC, company and token
-        /// twice.
+        /// are appended here, so callers must not add them first.
         /// </summary>
         public static string AppendExceptionDetailToMessage(Exception ex, List<object> properties, string message = null)
         {

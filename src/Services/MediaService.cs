@@ -54,6 +54,8 @@ namespace fenrator.Services
 
             canvas.DrawBitmap(final, new Matrix(), null);
             canvas.DrawBitmap(intermediate, 0, 0, null);
+            intermediate.Recycle();
+            final.Recycle();
 
             using var ms = new System.IO.MemoryStream();
             // PNG ignores the quality value, so 100 has no effect on size.

@@ -160,7 +160,7 @@ public class BackgroundJobManagerService
             await _gpsManager.StartListener(request);
             return _gpsManager.CurrentListener;
         }
-        catch (Exception)
+        catch (Exception ex) when (ex.LogAndCatch())
         {
             return null;
         }

@@ -32,6 +32,7 @@ namespace fenrator.Utilities
         private readonly Func<Task> onEnter;
         private readonly Func<Task> onLeave;
         private readonly AtomicInteger atomicInteger = new AtomicInteger(0);
+        private readonly SemaphoreSlim gate = new SemaphoreSlim(1, 1);
 
         public AsyncReentrantContext(Func<Task> onEnter, Func<Task> onLeave)
         {
@@ -41,9 +42,27 @@ namespace fenrator.Utilities
 
         public async Task<IAsyncDisposable> EnterAsync()
         {
-            if (atomicInteger.Increment() == 1)
+            // Entries and leaves take turns, so a second caller waits until onEnter has finished,
+            // and an onEnter that throws leaves the count as it was.
+            await gate.WaitAsync();
+            try
             {
-                await (onEnter?.Invoke() ?? Task.CompletedTask);
+                if (atomicInteger.Increment() == 1)
+                {
+                    try
+                    {
+                        await (onEnter?.Invoke() ?? Task.CompletedTask);
+                    }
+                    catch
+                    {
+                        atomicInteger.Decrement();
+                        throw;
+                    }
+                }
+            }
+            finally
+            {
+                gate.Release();
             }
 
             // Each handle must be disposed exactly once to balance its increment;
@@ -53,9 +72,17 @@ namespace fenrator.Utilities
 
         private async Task LeaveAsync()
         {
-            if (atomicInteger.Decrement() == 0)
+            await gate.WaitAsync();
+            try
             {
-                await (onLeave?.Invoke() ?? Task.CompletedTask);
+                if (atomicInteger.Decrement() == 0)
+                {
+                    await (onLeave?.Invoke() ?? Task.CompletedTask);
+                }
+            }
+            finally
+            {
+                gate.Release();
             }
         }
     }

@@ -427,6 +427,7 @@ public sealed class AppHost : IDisposable
         Ui.Invoke(() =>
         {
             activity.PerformPause();
+            activity.PerformStop();
             ((IWindow)Window).Deactivated();
             ((IWindow)Window).Stopped();
         });
@@ -438,6 +439,7 @@ public sealed class AppHost : IDisposable
         {
             if (paused)
             {
+                activity.PerformRestart();
                 ((IWindow)Window).Resumed();
                 ((IWindow)Window).Activated();
             }

@@ -28,6 +28,7 @@ public class StartTests
     public void UnhandledExceptionIsWrittenToTheCrashLogAndTheLog()
     {
         using var app = Harness.Start();
+        app.Do("pause", "resume");
 
         app.InApp("Microsoft.Maui.Essentials", "Microsoft.Maui.ApplicationModel.MainThread", "BeginInvokeOnMainThread", (Action)(() => throw new Exception("boom")));
         app.Do("wait 0");

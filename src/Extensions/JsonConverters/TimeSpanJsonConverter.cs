@@ -33,11 +33,10 @@ namespace fenrator.Extensions.JsonConverters
 
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
     {
-      // Writes a type-and-value wrapper, a shape ReadJson does not read back.
+      // Writes the object with a Ticks field that ReadJson reads back.
       var jsonObject = new JObject
       {
-        { "type", value!.GetType().AssemblyQualifiedName },
-        { "value", JToken.FromObject(value, serializer) }
+        { "Ticks", ((TimeSpan)value!).Ticks }
       };
 
       jsonObject.WriteTo(writer);

@@ -117,9 +117,10 @@ namespace fenrator.Services.API
 						if (company != null && company.ServiceUrl != Company.BaseUrl)
 						{
 							Company.BaseUrl = MobileDataService.GetBaseUrl(company);
-							// The client from the first request is replaced without being
-							// disposed. The finally block below disposes only the new client, once
-							// for each path.
+							// The client from the first request is disposed before it is
+							// replaced. The finally block below disposes the new client, once for
+							// each path.
+							client.Dispose();
 							client = InitializeClient();
 
 							content = new StringContent(jsonBody ?? JsonConvert.SerializeObject(body));
@@ -234,10 +235,9 @@ namespace fenrator.Services.API
 					}
 					if (secondResult)
 					{
-						// body.ToString() must give JSON text for the retry to work. That holds
-						// for a string or a JObject, but an ordinary object yields its type name
-						// and Parse throws.
-						JObject jObject = JObject.Parse(body.ToString());
+						// A string body is parsed as JSON text; any other body, an ordinary object
+						// or a JObject, is converted with JObject.FromObject.
+						JObject jObject = body is string text ? JObject.Parse(text) : JObject.FromObject(body);
 						jObject["token"] = storageService.GetStringSetting(CodeSettingKey.AuthCodeKey);
 						body = jObject;
 						content = new StringContent(JsonConvert.SerializeObject(body));
@@ -305,7 +305,19 @@ namespace fenrator.Services.API
 					if (response.IsSuccessStatusCode && CheckEntityIsSystemType())
 					{
 						LogErrorIfExists(endpointUri, strResponse, body);
-						entity = (T)ParseResponseSingleUnabstracted(strResponse);
+						var untypedEntity = ParseResponseSingleUnabstracted(strResponse);
+						// int and bool are converted from the Result text, as in GetSingleAsync;
+						// text that does not convert leaves the default.
+						if (typeof(T) == typeof(int) || typeof(T) == typeof(Boolean))
+						{
+							int.TryParse(untypedEntity as string, out var number);
+							Boolean.TryParse(untypedEntity as string, out var flag);
+							entity = typeof(T) == typeof(int) ? (T)(object)number : (T)(object)flag;
+						}
+						else
+						{
+							entity = (T)untypedEntity;
+						}
 						if (strResponse.ToLower().Contains("an exception occurred that has caused the default value to be returned",
 							StringComparison.InvariantCultureIgnoreCase))
 						{
@@ -475,8 +487,8 @@ namespace fenrator.Services.API
 		}
 
 		/// <summary>
-		/// Posts a list with deviceInfo added to every element. Note that it returns the entities
-		/// that were passed in, not the parsed response, unless an exception occurs.
+		/// Posts a list with deviceInfo added to every element and returns the parsed response, or
+		/// null when the call fails.
 		/// </summary>
 		public async Task<List<T>> PostAsync(string endpoint, List<T> entities)
 		{
@@ -503,7 +515,7 @@ namespace fenrator.Services.API
 							newEntities = ParseResponseList(strResponse);
 						}
 					}
-					return entities;
+					return newEntities;
 				}
 				catch (Exception ex) when (ex.LogAndCatch()) // Log and swallow
 				{                    
@@ -758,10 +770,11 @@ namespace fenrator.Services.API
 
 				// HttpClient.Timeout keeps its default of 100 seconds. If the policy timeout is
 				// longer than that, the client timeout cuts the call off first.
+				// The client owns its handlers, so disposing it releases them and their connections.
 				var client = new HttpClient(new PolicyHttpMessageHandler(retryPolicy.WrapAsync(Policy.TimeoutAsync<HttpResponseMessage>(effectiveTimeoutInSeconds)))
                 {
                     InnerHandler = new HttpClientHandler()
-                }, false)
+                }, true)
                 {
                     BaseAddress = new Uri(baseUrl)
                 };
@@ -801,16 +814,18 @@ namespace fenrator.Services.API
         }
 
 		/// <summary>
-		/// Serializes entity and adds a "deviceInfo" property. A null deviceInfo throws here, and
-		/// the method returns an empty string.
+		/// Serializes entity and adds a "deviceInfo" property, which is left out when deviceInfo is
+		/// null.
 		/// </summary>
 		private string AppendDriverInfo(object entity, DriverHeadingInfo deviceInfo)
 		{
             try
             {
                 JObject entityJson = JObject.FromObject(entity);
-                JObject deviceInfoJson = JObject.FromObject(deviceInfo);
-                entityJson.Add("deviceInfo", deviceInfoJson);
+                if (deviceInfo != null)
+                {
+                    entityJson.Add("deviceInfo", JObject.FromObject(deviceInfo));
+                }
                 return JsonConvert.SerializeObject(entityJson, Formatting.Indented);
             }
 			catch (Exception ex) when (ex.LogAndCatch())
@@ -824,13 +839,16 @@ namespace fenrator.Services.API
             try
             {
                 JArray jArray = new JArray();
-                JObject deviceInfoJson = JObject.FromObject(deviceInfo);
+                JObject deviceInfoJson = deviceInfo == null ? null : JObject.FromObject(deviceInfo);
                 // Every element gets a "deviceInfo" property built from the same deviceInfo
-                // object.
+                // object, or none when deviceInfo is null.
                 foreach (var entity in entities)
                 {
                     JObject entityJson = JObject.FromObject(entity);
-                    entityJson.Add("deviceInfo", deviceInfoJson);
+                    if (deviceInfoJson != null)
+                    {
+                        entityJson.Add("deviceInfo", deviceInfoJson);
+                    }
                     jArray.Add(entityJson);
                 }
                 return JsonConvert.SerializeObject(jArray, Formatting.Indented);
@@ -842,8 +860,8 @@ namespace fenrator.Services.API
         }
 
 		/// <summary>
-		/// For JSON text that is already built. Unlike the overloads above, it skips deviceInfo
-		/// when that is null, and it throws on bad JSON instead of catching the error.
+		/// For JSON text that is already built. Like the overloads above, it skips deviceInfo when
+		/// that is null, but it throws on bad JSON instead of catching the error.
 		/// </summary>
 		public string AppendDriverInfo(string entity, DriverHeadingInfo deviceInfo)
 		{

@@ -111,13 +111,13 @@ namespace fenrator.Services.Device
         }
 
         /// <summary>
-        /// This is a one-way SHA-512 hash of clearText followed by salt, not encryption. The Base64
-        /// output is always 88 characters. The same input and salt always give the same result.
+        /// This is a one-way PBKDF2 (SHA-512, 210,000 iterations) hash of clearText with salt, not
+        /// encryption. The Base64 output is always 88 characters. The same input and salt always give
+        /// the same result.
         /// </summary>
         public string Encrypt(string clearText, string salt)
         {
-            using SHA512 sha512Hash = SHA512.Create();
-            return Convert.ToBase64String(sha512Hash.ComputeHash(Encoding.UTF8.GetBytes(clearText + salt)));
+            return Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(clearText), Encoding.UTF8.GetBytes(salt), 210000, HashAlgorithmName.SHA512, 64));
         }
     }
 }

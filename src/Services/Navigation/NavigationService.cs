@@ -42,11 +42,17 @@ namespace fenrator.Services.Navigation
             try
             {
                 // The async lambda becomes an async void delegate, so a fault in the lookup or the
-                // send cannot reach the catch below.
+                // send cannot reach the catch below; it is caught and logged inside.
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    var destination = await this.GetTheDriverLoginOrListForCurrentCompany(companyCode);
-                    MessagingCenter.Send(this, "NavigateToContentPage", destination);
+                    try
+                    {
+                        var destination = await this.GetTheDriverLoginOrListForCurrentCompany(companyCode);
+                        MessagingCenter.Send(this, "NavigateToContentPage", destination);
+                    }
+                    catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
+                    {
+                    }
                 });
             }
             catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
@@ -139,9 +145,13 @@ namespace fenrator.Services.Navigation
                 var companyCodePost = new CompanyCodePost() { companyCode = companyCode };
 
                 // The authenticated company is put on App.Current but not written to storage here.
-                // If the call returns null, the RestrictToDriver check below dereferences it.
+                // A code the service refuses goes back to company selection.
                 authedCompany = await Task.Run(() => apiCompanyService.GetSingleAsync(ApiEndPoint.AuthenticateCompany, companyCodePost));
                 App.Current.Company = authedCompany;
+                if (authedCompany == null)
+                {
+                    return new SelectCompanyPage();
+                }
             }
 
             // if we have a driver currently logged in AND that driver has a Trip or Jump in process we can head straight there

@@ -68,6 +68,7 @@ namespace Android.App
         protected virtual void OnPostResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
+        protected virtual void OnRestart() { }
         protected virtual void OnDestroy() { }
 
         // The system's entry points into the lifecycle, as Android's instrumentation calls them.
@@ -76,6 +77,7 @@ namespace Android.App
         public void PerformResume() { OnResume(); OnPostResume(); }
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
+        public void PerformRestart() => OnRestart();
         public void PerformDestroy() => OnDestroy();
     }
 

@@ -154,6 +154,9 @@ namespace Android.OS
     public static class Environment
     {
         public static Java.IO.File RootDirectory { get; } = new("/");
+
+        /// <summary>The data partition: here, the folder the host gives as the phone's data.</summary>
+        public static Java.IO.File DataDirectory => new(System.Environment.GetEnvironmentVariable("HOME") ?? "/");
     }
 }
 
