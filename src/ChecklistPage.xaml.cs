@@ -66,10 +66,10 @@ public partial class ChecklistPage : ContentPage
             OdometerContentView.IsVisible = false;
             SubmitChecklistButton.IsVisible = false;
 
-            // Called without the constructor's checklist argument, so the checklist is always
-            // loaded from the API. Being async void, it returns at its first await and the button
-            // handler below is attached before loading finishes.
-            GetChecklist();
+            // A checklist handed in by the caller is shown as it is; without one it is loaded from
+            // the API. Being async void, it returns at its first await and the button handler
+            // below is attached before loading finishes.
+            GetChecklist(checklist);
 
             SubmitChecklistButton.Clicked += this.OnSubmitChecklistButtonClicked;
 
@@ -188,10 +188,10 @@ public partial class ChecklistPage : ContentPage
                 navigationService.NavigateToContentPage(TripListAndDetailPage.GetInstance(false));
             }
 
-            // When a driver signature is required, sending is left to the signature page's
-            // Disappearing handler, which sends only if a signature was submitted. Otherwise the
+            // When a driver signature is required and a signature page is shown, sending is left to
+            // its Disappearing handler, which sends only if a signature was submitted. Otherwise the
             // data is queued here, after the modal push or navigation has already been started.
-            if (requireDriverSig is false)
+            if (requireDriverSig is false || tripSignaturePagePage is null)
             {
                 SendChecklistData(checklistResponse!);
             }

@@ -19,6 +19,7 @@ public partial class NavigationMenuPage : ContentPage
 			logoutDriverTapGestureRecognizer.Tapped += LogoutDriver;
 			var logoutCompanyTapGestureRecognizer = new TapGestureRecognizer();
 			logoutCompanyTapGestureRecognizer.Tapped += LogoutCompany;
+			CloseMenuLabel.GestureRecognizers.Add(closeMenuRecognizer);
 			LogoutLabel.GestureRecognizers.Add(logoutDriverTapGestureRecognizer);
 			LogoutCompanyLabel.GestureRecognizers.Add(logoutCompanyTapGestureRecognizer);
 		}

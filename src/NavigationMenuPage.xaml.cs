@@ -456,8 +456,8 @@ namespace fenrator
             try
             {
                 var muteSwitch = (Switch)sender;
-                // Read from the "MuteNotifications" setting; when it parses as true, muting is
-                // forced off and the switch is disabled.
+                // Read from the company's "MuteNotifications" setting; when it parses as true,
+                // muting is forced on and the switch is disabled.
                 bool.TryParse(storageService.GetSetting("MuteNotifications")?.Value, out bool lockMute);
 
                 if (!lockMute)
@@ -469,8 +469,8 @@ namespace fenrator
                 }
                 else
                 {
-                    storageService.SetProperty(AppSettingKey.MuteNotificationKey, "False");
-                    muteSwitch.IsToggled = false;
+                    storageService.SetProperty(AppSettingKey.MuteNotificationKey, "True");
+                    muteSwitch.IsToggled = true;
                     muteSwitch.IsEnabled = false;
                     MuteNotificationsLabel.TextColor = Colors.Color17;
                 }

@@ -50,7 +50,7 @@ public partial class OdometerEntryPage : ContentPage
             else
             {
                 this.odometerStart = odometerRead;
-                this.storageService.SetProperty(DriverInfoKey.VehicleOdometerStart, this.odometerStart.ToString());
+                this.storageService.SetProperty(DriverInfoKey.VehicleOdometerStart, this.odometerStart.ToString(CultureInfo.InvariantCulture));
             }
 
             if (Device.RuntimePlatform == "iOS")
@@ -116,7 +116,7 @@ public partial class OdometerEntryPage : ContentPage
                 await this.odometerApi.GetSingleAsync(ApiEndPoint.GetOdometerReading, new PassengerIdInfo<string>(authCode)),
                 out var odometerStartResponse))
             {
-                this.storageService.SetProperty(DriverInfoKey.VehicleOdometerStart, odometerStartResponse.ToString());
+                this.storageService.SetProperty(DriverInfoKey.VehicleOdometerStart, odometerStartResponse.ToString(CultureInfo.InvariantCulture));
                 this.odometerStart = odometerStartResponse;
             }
             else

@@ -128,9 +128,9 @@ namespace fenrator
         {
             try
             {
-                // Each click adds another subscription for this view, and nothing here
-                // unsubscribes. A later "OdometerChange" message may run the handler more than
-                // once.
+                // The earlier subscription is removed first, so each "OdometerChange" message
+                // runs the handler once however often the button is clicked.
+                MessagingCenter.Unsubscribe<OdometerEntryPage, string>(this, "OdometerChange");
                 MessagingCenter.Subscribe<OdometerEntryPage, string>(this, "OdometerChange", (messageSender, arg) =>
                 {
                     if (decimal.TryParse(arg, out decimal odometerReading))

@@ -427,10 +427,10 @@ namespace fenrator
                 DriverSignaturePadViewBlocker.IsVisible = false;
             }
 
-            // These two lines override the per-submission enabling above, so after construction
-            // the "unable to sign" button follows only the setting.
+            // The "unable to sign" button follows the setting, and stays disabled once the client
+            // signature is submitted.
             ClientUnableToSignButton.IsVisible = signatureSettings.ShowClientUnableToSign;
-            ClientUnableToSignButton.IsEnabled = signatureSettings.ShowClientUnableToSign;
+            ClientUnableToSignButton.IsEnabled = signatureSettings.ShowClientUnableToSign && !clientSignatureSubmitted;
             // Submit starts disabled and is enabled only by the stroke, clear and "unable to sign"
             // handlers through SignaturesAreComplete; driver-only mode below is the exception.
             SubmitButton.IsEnabled = false;
@@ -482,10 +482,7 @@ namespace fenrator
                 ClientSignatureLabel.IsVisible = true;
                 ClearClientSignatureButton.IsVisible = true;
                 ClientUnableToSignButton.IsVisible = true;
-                // ClearClientSignatureButton ends up hidden in client-only mode because this later
-                // assignment wins over the one two lines above.
-                ClearClientSignatureButton.IsVisible = false;
-                ClearDriverSignatureButton.IsVisible = true;
+                ClearDriverSignatureButton.IsVisible = false;
                 AttestationLabel.IsVisible = false;
                 DriverSignaturePadLabel.IsVisible = false;
                 DriverSignaturePadView.IsVisible = false;
@@ -518,8 +515,8 @@ namespace fenrator
 
         private void SetSignaturePadSizes()
         {
-            // This width is the raw display width from DeviceDisplay, not adjusted for density.
-            double viewWidth = DeviceDisplay.Current.MainDisplayInfo.Width;
+            // DeviceDisplay gives pixels; dividing by the density gives the width in device units.
+            double viewWidth = DeviceDisplay.Current.MainDisplayInfo.Width / DeviceDisplay.Current.MainDisplayInfo.Density;
             double width = viewWidth < SignaturePadWidth ? viewWidth : SignaturePadWidth;
             // Pads keep a 600:150 ratio and shrink on narrow displays. Example: a display width of
             // 480 gives 480 by 120; anything 600 or wider gives 600 by 150.

@@ -27,8 +27,8 @@ namespace fenrator.Behaviors
             var entry = (Entry)sender;
 
             // Only the last character is removed per event; setting Text raises TextChanged again,
-            // so the check repeats until the length fits. MaxLength defaults to 0.
-            if (entry.Text.Length > MaxLength)
+            // so the check repeats until the length fits. MaxLength defaults to 0; null text fits.
+            if (entry.Text?.Length > MaxLength)
             {
                 var text = entry.Text;
                 text = text.Remove(text.Length - 1);

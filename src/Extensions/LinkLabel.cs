@@ -50,7 +50,7 @@ namespace fenrator.Extensions
           Children.Add(new BoxView()
           {
             BackgroundColor = Colors.Color8,
-            WidthRequest = (labelText ?? uri.ToString()).Length,
+            HorizontalOptions = LayoutOptions.Fill,
             HeightRequest = 1,
             Margin = new Thickness(0, -8, 0, 0),
           });

@@ -44,7 +44,7 @@ namespace fenrator.Extensions
         Children.Add(new BoxView()
         {
           BackgroundColor = Colors.Color1,
-          WidthRequest = 1,
+          HorizontalOptions = LayoutOptions.Fill,
           HeightRequest = 1,
           Margin = new Thickness(0, -16, 0, 0),
         });

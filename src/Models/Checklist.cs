@@ -54,15 +54,15 @@ public class Checklist
 
             if (checklistJson != null)
             {
-                // The value is written back even when it came from the cache. This runs before
-                // parsing, so invalid JSON gets cached before the parse throws.
-                PutChecklistStringInCache(storageService, checklistJson);
                 var jArr = JArray.Parse(checklistJson);
 
                 // Expects a JSON array of strings; ToObject may yield null, which the next line
                 // replaces.
                 checklistItems = jArr.ToObject<string[]>()?.ToList();
                 checklistItems ??= new List<string>(0);
+                // The value is written back, even when it came from the cache, only once it has
+                // parsed, so invalid JSON never replaces a valid cached copy.
+                PutChecklistStringInCache(storageService, checklistJson);
             }
             else
             {

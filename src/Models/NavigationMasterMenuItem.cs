@@ -7,7 +7,7 @@ using fenrator.Utilities;
 /// <summary>
 /// Menu entry whose TargetType defaults to MainContentPage unless replaced after construction.
 /// </summary>
-public class NavigationMasterMenuItem
+public class NavigationMasterMenuItem : INotifyPropertyChanged
 {
     private bool _enabled { get; set; }
     public int Id { get; set; }

@@ -103,14 +103,14 @@ public partial class PunchesViewModel : ViewModelBase
             var getPunches = await mobileDataService.GetPunches(DateTime.MinValue);
 
             // Runs only when the fetch succeeds; a failure leaves the previous rows and hours on
-            // screen.
+            // screen and is logged.
             getPunches.OnSuccessTry(p =>
             {
                 var punches = p.ToArray();
                 PopulatePunches(punches);
                 SetPunchedIn(punches);
                 CalculateHours(punches);
-            });
+            }).TapError(error => logger.Error("{Source}: {Error}", nameof(PunchesViewModel), error));
 
             // Fetched even when the punch fetch failed.
             var getCurrentShift = await mobileDataService.GetCurrentOrNextShift();

@@ -74,6 +74,37 @@ public class ChecklistTests
     }
 
     [Fact]
+    public void SignOffWithoutDriverSignaturesSendsTheChecklistAtOnce()
+    {
+        using var app = Start(company =>
+        {
+            company["RequireChecklistSignature"] = true;
+            company["AllowDriverSignature"] = false;
+        });
+        app.Do("tap Please complete your vehicle checklist");
+        FillIn(app, 5);
+        EnterOdometer(app, "48300");
+
+        app.Do("tap SubmitChecklistButton", "run OfflineDataSync");
+
+        Assert.Single(app.State.Checklists);
+        Assert.Equal("true", app.Setting("PreChecklistComplete"));
+    }
+
+    [Fact]
+    public void StatusChangeBeforeTheChecklistOpensItWithItsItems()
+    {
+        using var app = Start();
+        var loads = app.State.Calls.Count(c => c == "GetVehicleChecklist");
+
+        app.Do("tap JORDAN SMITH", "pick TripStatusPicker Received", "answer OK");
+
+        Assert.StartsWith("ChecklistPage: Pre-Assignment Checklist", app.Screen);
+        Assert.Contains("[Label] First aid kit", app.Screen);
+        Assert.Equal(loads + 1, app.State.Calls.Count(c => c == "GetVehicleChecklist"));
+    }
+
+    [Fact]
     public void OdometerBelowTheLastReadingOrTooHighIsRefused()
     {
         using var app = Start();
@@ -151,6 +182,9 @@ public class ChecklistTests
         var trip = app.Trip(1001);
         Assert.True((bool)trip["HasClientSignature"]! && (bool)trip["HasDriverSignature"]!);
         Assert.Equal(new[] { "Client", "Driver" }, app.State.Signatures.Select(s => (string)s["Kind"]!).OrderBy(k => k).ToArray());
+
+        app.Do("run UpdateTripList", "tap JORDAN SMITH", "tap Signature");
+        Assert.Contains("(disabled)  #ClientUnableToSignButton", app.Screen);
     }
 
     [Fact]

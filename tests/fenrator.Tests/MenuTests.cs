@@ -125,7 +125,8 @@ public class MenuTests
         });
 
         Assert.Contains("[Switch] on (disabled)  #AutoRefreshSwitch", app.Screen);
-        Assert.Contains("[Switch] off (disabled)  #MuteNotificationsSwitch", app.Screen);
+        Assert.Contains("[Switch] on (disabled)  #MuteNotificationsSwitch", app.Screen);
+        Assert.Equal("True", app.Setting("MuteNotification"));
     }
 
     [Fact]

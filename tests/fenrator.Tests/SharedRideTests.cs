@@ -66,10 +66,11 @@ public class SharedRideTests
 
         Assert.Contains("Missing Required Signatures: Client signatures are required.", app.Do("tap SubmitButton"));
         app.Do("answer Ok");
-        foreach (var row in new[] { 0, 1 })
-        {
-            app.Do($"tap row MultiloadEntriesListView {row} signature_icon.png", "draw ClientSignaturePadView", "tap SubmitButton");
-        }
+        app.Do("tap row MultiloadEntriesListView 0 signature_icon.png");
+        Assert.Contains("#ClearClientSignatureButton", app.Screen);
+        Assert.DoesNotContain("#ClearDriverSignatureButton", app.Screen);
+        app.Do("draw ClientSignaturePadView", "tap SubmitButton");
+        app.Do("tap row MultiloadEntriesListView 1 signature_icon.png", "draw ClientSignaturePadView", "tap SubmitButton");
 
         app.Do("tap Driver Signature", "draw DriverSignaturePadView", "tap SubmitButton");
         Assert.StartsWith("MultiloadPage", app.Screen);
