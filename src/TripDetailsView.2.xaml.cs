@@ -287,9 +287,9 @@ public partial class TripDetailsView
                             trip.Status = TripStatus.PickupEnroute;
                             break;
                         case TripStatus.PickupArrived:
-                            // The arrival flag keeps a revisit from asking for the odometer again.
-                            // Flags are cleared at the top when the driver moves back to an
-                            // earlier status.
+                            // The arrival flag keeps a revisit from asking for the odometer again;
+                            // the status is set either way. Flags are cleared at the top when the
+                            // driver moves back to an earlier status.
                             if (!trip.PickupArrivedStatusHit)
                             {
                                 if (requireOdometerReading)
@@ -316,7 +316,6 @@ public partial class TripDetailsView
                                     requireOdometerReading = false;
                                 }
 
-                                trip.Status = TripStatus.PickupArrived;
                                 trip.PickupArrivedStatusHit = true;
                                 var tripItemVM = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.Model.ID == trip.ID);
                                 if (tripItemVM != null)
@@ -324,6 +323,8 @@ public partial class TripDetailsView
                                     tripItemVM.Model.PickupArrivedStatusHit = true;
                                 }
                             }
+
+                            trip.Status = TripStatus.PickupArrived;
                             break;
                         case TripStatus.DropoffEnroute:
                             trip.Status = TripStatus.DropoffEnroute;
@@ -347,7 +348,6 @@ public partial class TripDetailsView
                                     requireOdometerReading = false;
                                 }
 
-                                trip.Status = TripStatus.DropoffArrived;
                                 trip.DropOffArrivedStatusHit = true;
                                 var tripItemVM = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.Model.ID == trip.ID);
                                 if (tripItemVM != null)
@@ -355,6 +355,8 @@ public partial class TripDetailsView
                                     tripItemVM.Model.DropOffArrivedStatusHit = true;
                                 }
                             }
+
+                            trip.Status = TripStatus.DropoffArrived;
                             break;
                         case TripStatus.Completed:
                             // ConfirmCompletedOrNoShow value 1 or 3 asks before completing, and 2

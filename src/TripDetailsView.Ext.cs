@@ -17,6 +17,7 @@ using fenrator.ViewModels;
 using Serilog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -294,7 +295,7 @@ namespace fenrator
             }
         }
 
-        private void OnMapAddressButtonClicked(Object sender, EventArgs e)
+        private async void OnMapAddressButtonClicked(Object sender, EventArgs e)
         {
             try
             {
@@ -307,17 +308,17 @@ namespace fenrator
                 bool useGeocodes = storageService.GetBooleanSetting("UseGeoCoordinates");
                 if (PickupTapped)
                 {
-                    // Geocodes are "lat,lng". A bad value leaves the coordinate at 0, and either
-                    // coordinate being 0 sends the code to the street address. A null geocode
-                    // throws here.
+                    // Geocodes are "lat,lng" with dot decimals in any culture. A bad value leaves
+                    // the coordinate at 0, and either coordinate being 0 sends the code to the
+                    // street address. A null geocode throws here.
                     string[] coordinates = this.ViewModel.Model.PickupGeocode.Split(',');
                     if(coordinates.Length == 2)
                     {
                         // For pickup the coordinates are parsed even when geocodes are off, but
                         // the !useGeocodes test below still sends it to the address, so both
                         // buttons end up behaving the same.
-                        double.TryParse(coordinates[0].ToString(), out lat);
-                        double.TryParse(coordinates[1].ToString(), out lng);
+                        double.TryParse(coordinates[0].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
+                        double.TryParse(coordinates[1].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out lng);
                     }   
 
                     if (lat == 0 || lng == 0 || !useGeocodes)
@@ -336,8 +337,8 @@ namespace fenrator
                     string[] coordinates = this.ViewModel.Model.DropoffGeocode.Split(',');
                     if (coordinates.Length == 2 && useGeocodes)
                     {
-                        double.TryParse(coordinates[0].ToString(), out lat);
-                        double.TryParse(coordinates[1].ToString(), out lng);
+                        double.TryParse(coordinates[0].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
+                        double.TryParse(coordinates[1].ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out lng);
                     }
 
                     if (lat == 0 || lng == 0 || !useGeocodes)
@@ -380,13 +381,13 @@ namespace fenrator
                             AdminArea = PickupTapped ? this.ViewModel.Model.PickupRegion : this.ViewModel.Model.DropoffRegion,
                             PostalCode = PickupTapped ? this.ViewModel.Model.PickupPostalCode : this.ViewModel.Model.DropoffPostalCode
                         };
-                        // Neither open call is awaited, so a failure inside it is not caught by
-                        // this handler.
-                        placemark.OpenMapsAsync();
+                        // Both open calls are awaited, so a failure inside them is caught and
+                        // logged by this handler.
+                        await placemark.OpenMapsAsync();
                     }
                     else
                     {
-                        Map.OpenAsync(lat, lng);
+                        await Map.OpenAsync(lat, lng);
                     }
 
                         
@@ -396,10 +397,9 @@ namespace fenrator
                     string url = ""; 
                     if (PickupTapped)
                     {
-                        // With geocodes on, the raw "lat,lng" text is used as the destination even
-                        // if it is empty or did not parse. An empty string is skipped by the check
-                        // below.
-                        if (useGeocodes)
+                        // With geocodes on, the raw "lat,lng" text is used as the destination when
+                        // it parsed; otherwise the street address is, as on Android.
+                        if (useGeocodes && lat != 0 && lng != 0)
                         {
                             url = this.ViewModel.Model.PickupGeocode;
                         } else
@@ -412,7 +412,7 @@ namespace fenrator
                     }
                     else
                     {
-                        if (useGeocodes)
+                        if (useGeocodes && lat != 0 && lng != 0)
                         {
                             url = this.ViewModel.Model.DropoffGeocode;
                         } else
@@ -467,70 +467,76 @@ namespace fenrator
                 return;
             }
 
-            Trip localTripModel = this.ViewModel?.Model;
-            if (localTripModel != null)
+            try
             {
-                // Reads the shared selected trip, not the local model. A null selection counts as
-                // allowed.
-                if (App.TripListAndDetailViewModel.SelectedTripDetail?.CanRejectTrip == false)
+                Trip localTripModel = this.ViewModel?.Model;
+                if (localTripModel != null)
                 {
-                    // Cannot reject this trip anymore.
-                    await (Application.Current?.MainPage?.DisplayAlert("Cannot reject trip", "The ability to reject this trip has expired. Contact your Dispatcher if you still need to reject this trip.", "OK") ?? Task.FromResult((Task)null));
-                    return;
+                    // Reads the shared selected trip, not the local model. A null selection counts as
+                    // allowed.
+                    if (App.TripListAndDetailViewModel.SelectedTripDetail?.CanRejectTrip == false)
+                    {
+                        // Cannot reject this trip anymore.
+                        await (Application.Current?.MainPage?.DisplayAlert("Cannot reject trip", "The ability to reject this trip has expired. Contact your Dispatcher if you still need to reject this trip.", "OK") ?? Task.FromResult((Task)null));
+                        return;
+                    }
+
+                    this.ViewModel.IsProcessing = true;
+
+                    // Local data is removed only after the server confirms the rejection. A failure
+                    // leaves everything in place and shows an alert.
+                    Boolean APIConnectionResult = await APIServiceShortcuts.RejectTripAsync(localTripModel);
+                    if (APIConnectionResult)
+                    {
+                        this.LoadingNewTrip = true;
+
+                        Trip tripToRemove = storageService.GetTrip(localTripModel.ID);
+                        if (tripToRemove != null)
+                        {
+                            storageService.DeleteTrip(tripToRemove);
+                            // IDs are recorded as absolute values, so a trip and its outbound twin
+                            // share a single entry.
+                            App.RecentlyCompletedTripIds.Add(Math.Abs(tripToRemove.ID));
+                        }
+
+                        ITripListItemViewModel localTripListTripModel = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.ID == localTripModel.ID);
+                        if (localTripListTripModel != null)
+                        {
+                            App.TripListViewModel.AllAvailableTrips.Remove(localTripListTripModel);
+                        }
+
+                        // Update associated outbound trip - REJECT-TRIP
+                        Trip outboundTripToRemove = storageService.GetTrip(localTripModel.ID * (-1));
+                        if (outboundTripToRemove != null)
+                        {
+                            storageService.DeleteTrip(outboundTripToRemove);
+                            App.RecentlyCompletedTripIds.Add(Math.Abs(outboundTripToRemove.ID));
+                        }
+
+                        // Reads this.ViewModel.Model, which the lines above have not replaced, so the
+                        // ID still matches the rejected trip.
+                        ITripListItemViewModel localTripListOutboundTripModel = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.ID == this.ViewModel.Model.ID * (-1));
+                        if (localTripListOutboundTripModel != null)
+                        {
+                            App.TripListViewModel.AllAvailableTrips.Remove(localTripListOutboundTripModel);
+                        }
+
+                        this.Root.BindingContext = App.TripListAndDetailViewModel.SelectedTripDetail = null;
+                        this.LoadingNewTrip = false;
+
+                        App.TripListAndDetailViewModel.UpdateViewContents();
+                    }
+                    else
+                    {
+                        await (Application.Current?.MainPage?.DisplayAlert("Cannot reject trip", "An error has occurred while rejecting this trip. Please try again in a moment. If the issue persists contact your Dispatcher.", "OK") ?? Task.FromResult((Task)null));
+                    }
+
+                    this.ViewModel.IsProcessing = false;
                 }
-
-                this.ViewModel.IsProcessing = true;
-
-                // Local data is removed only after the server confirms the rejection. A failure
-                // leaves everything in place and shows an alert.
-                Boolean APIConnectionResult = await APIServiceShortcuts.RejectTripAsync(localTripModel);
-                if (APIConnectionResult)
-                {
-                    this.LoadingNewTrip = true;
-
-                    Trip tripToRemove = storageService.GetTrip(localTripModel.ID);
-                    if (tripToRemove != null)
-                    {
-                        storageService.DeleteTrip(tripToRemove);
-                        // IDs are recorded as absolute values, so a trip and its outbound twin
-                        // share a single entry.
-                        App.RecentlyCompletedTripIds.Add(Math.Abs(tripToRemove.ID));
-                    }
-
-                    ITripListItemViewModel localTripListTripModel = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.ID == localTripModel.ID);
-                    if (localTripListTripModel != null)
-                    {
-                        App.TripListViewModel.AllAvailableTrips.Remove(localTripListTripModel);
-                    }
-
-                    // Update associated outbound trip - REJECT-TRIP
-                    Trip outboundTripToRemove = storageService.GetTrip(localTripModel.ID * (-1));
-                    if (outboundTripToRemove != null)
-                    {
-                        storageService.DeleteTrip(outboundTripToRemove);
-                        App.RecentlyCompletedTripIds.Add(Math.Abs(outboundTripToRemove.ID));
-                    }
-
-                    // Reads this.ViewModel.Model, which the lines above have not replaced, so the
-                    // ID still matches the rejected trip.
-                    ITripListItemViewModel localTripListOutboundTripModel = App.TripListViewModel.AllAvailableTrips.FirstOrDefault(t => t.ID == this.ViewModel.Model.ID * (-1));
-                    if (localTripListOutboundTripModel != null)
-                    {
-                        App.TripListViewModel.AllAvailableTrips.Remove(localTripListOutboundTripModel);
-                    }
-
-                    this.Root.BindingContext = App.TripListAndDetailViewModel.SelectedTripDetail = null;
-                    this.LoadingNewTrip = false;
-
-                    App.TripListAndDetailViewModel.UpdateViewContents();
-                }
-                else
-                {
-                    await (Application.Current?.MainPage?.DisplayAlert("Cannot reject trip", "An error has occurred while rejecting this trip. Please try again in a moment. If the issue persists contact your Dispatcher.", "OK") ?? Task.FromResult((Task)null));
-                }
-
-                // Not in a finally block, so an exception from the API call or storage would leave
-                // IsProcessing set to true.
+            }
+            catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
+            {
+                // A failed call or store is logged, and the button is usable again.
                 this.ViewModel.IsProcessing = false;
             }
         }
@@ -615,6 +621,7 @@ namespace fenrator
             {
                 // Only the catch path turns these controls back on. ToggleNavControls(true) is
                 // skipped when an exception is thrown, so they are restored here by hand.
+                this.ViewModel.IsProcessing = false;
                 this.TakeTripButton.IsEnabled = true;
                 this.BackLabel.IsEnabled = true;
                 this.TakeTripButton.TextColor = ViewModels.Colors.Color2;
@@ -625,9 +632,9 @@ namespace fenrator
         {
             try
             {
-                // Spaces become "+" for the query string. Other characters are passed through
-                // unescaped.
-                await Launcher.TryOpenAsync(new Uri("http://maps.google.com/maps?daddr=" + destinationAddress.Replace(" ", "+") + "&directionsmode=driving"));
+                // Spaces become "+" for the query string, and "+" stays; other reserved
+                // characters, such as "#" and "&", are escaped.
+                await Launcher.TryOpenAsync(new Uri("http://maps.google.com/maps?daddr=" + Uri.EscapeDataString(destinationAddress).Replace("%20", "+").Replace("%2B", "+") + "&directionsmode=driving"));
             }
             catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
             {

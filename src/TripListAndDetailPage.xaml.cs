@@ -164,8 +164,12 @@ public partial class TripListAndDetailPage : ContentPage
         base.OnBindingContextChanged();
 
         if ((BindingContext as TripListAndDetailViewModel) is TripListAndDetailViewModel vm)
-            // can't do this in C# only XAML, issa work-around
+        {
+            // can't do this in C# only XAML, issa work-around; removed first so a second call
+            // does not attach it twice
+            vm.PropertyChanged -= OnViewModelPropertyChanged;
             vm.PropertyChanged += OnViewModelPropertyChanged;
+        }
     }
 
     /// <summary>

@@ -117,7 +117,8 @@ public partial class TripListView : ContentView
                 }
                 else
                 {
-                    // ...then get trip online
+                    // ...then get trip online; an error without a trip id opens no trip
+                    selectedTrip = null;
                     if (itemViewModel is { ErrorTripId: > 0 })
                     {
                         int errorTripId = itemViewModel.ErrorTripId.Value;
@@ -137,7 +138,7 @@ public partial class TripListView : ContentView
                     // The error text travels with the trip so the opened screen can show why this
                     // entry exists.
                     selectedTrip.ErrorMessage = itemViewModel.ErrorMessage;
-                    App.TripListViewModel.OnTripListSelectedEvent(selectedTrip, selectedColocatedTrips);
+                    App.TripListViewModel.OnTripListSelectedEvent?.Invoke(selectedTrip, selectedColocatedTrips);
                 }
                 else
                 {

@@ -276,11 +276,21 @@ public partial class Trip : ObservableObject
         set => SetField(ref notes, value);
     }
 
-    [TextBlob("PhoneNumbersByType")]
+    [TextBlob(nameof(PhoneNumbersByTypeBlobbed))]
     public (string ttsKey, string phoneNumber)[] PhoneNumbersByType
     {
         get => phoneNumbersByType;
         set => SetField(ref phoneNumbersByType, value);
+    }
+
+    /// <summary>
+    /// The text column that stores PhoneNumbersByType as JSON.
+    /// </summary>
+    [JsonIgnore]
+    public string PhoneNumbersByTypeBlobbed
+    {
+        get => JsonConvert.SerializeObject(PhoneNumbersByType);
+        set => PhoneNumbersByType = value == null ? null : JsonConvert.DeserializeObject<(string ttsKey, string phoneNumber)[]>(value);
     }
 
     public string PickupAddress
@@ -556,9 +566,14 @@ public partial class Trip : ObservableObject
 
     public new event PropertyChangedEventHandler PropertyChanged;
 
+    /// <summary>
+    /// Raises both this class's event and the base one that bindings subscribe to through
+    /// INotifyPropertyChanged.
+    /// </summary>
     protected new virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        base.OnPropertyChanged(propertyName);
     }
 
     /// <summary>

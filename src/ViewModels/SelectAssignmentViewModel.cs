@@ -93,8 +93,10 @@ namespace fenrator.ViewModels
                 (await mobileDataService.GetAssignments(date))
                     .OnSuccessTry(assignments =>
                     {
-                        // Appends without clearing, so running the load twice duplicates every
-                        // entry in both lists.
+                        // Both lists are cleared first, so running the load again does not
+                        // duplicate the entries.
+                        allAssignments.Clear();
+                        Assignments.Clear();
                         allAssignments.AddRange(assignments.Select(a => new AssignmentViewModel(a)));
 
                         foreach (var item in GetAllAssignments())

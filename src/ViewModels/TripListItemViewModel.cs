@@ -126,7 +126,13 @@ namespace fenrator.ViewModels
         public bool IsChanged
         {
             get => isChanged;
-            set => SetProperty(ref isChanged, value);
+            set
+            {
+                if (SetProperty(ref isChanged, value))
+                {
+                    OnPropertyChanged(nameof(ChangeBarColor));
+                }
+            }
         }
 
         public bool IsError => !IsTrip;
@@ -154,7 +160,13 @@ namespace fenrator.ViewModels
         public bool IsNew
         {
             get => isNew;
-            set => SetProperty(ref isNew, value);
+            set
+            {
+                if (SetProperty(ref isNew, value))
+                {
+                    OnPropertyChanged(nameof(ChangeBarColor));
+                }
+            }
         }
 
         /// <summary>
@@ -241,13 +253,14 @@ namespace fenrator.ViewModels
         }
 
         /// <summary>
-        /// Arm order matters: tomorrow and dispatch categories win over any status, and the status
-        /// arms are checked before the later unassigned category check.
+        /// Arm order matters: tomorrow and dispatch categories win over any status, an unassigned
+        /// trip still pending reads UNASSIGNED, and the other status arms are checked before the
+        /// later unassigned category check.
         /// </summary>
         public string TripStatusText => model.Category switch
         {
             TripCategory.AssignedTomorrow => "TOMORROW",
-            TripCategory.UnassignedToday => "UNASSIGNED",
+            TripCategory.UnassignedToday when TripStatus == TripStatus.Pending => "UNASSIGNED",
             var category when category.IsDispatchCategory() =>
                 model.AssignedToDriver ? "ASSIGNED" : "UNASSIGNED",
             _ when TripStatus == TripStatus.Error => "ERROR",

@@ -88,11 +88,13 @@ public class TripDetailsTests
     [Fact]
     public void StatusCanGoBack()
     {
-        using var app = OnTrip(trip: "RILEY JONES");
+        using var app = OnTrip();
 
+        app.Do("pick TripStatusPicker Arrived at Pickup", "pick TripStatusPicker Enroute to Dropoff", "pick TripStatusPicker Arrived at Pickup");
+        app.Do("pick TripStatusPicker Arrived at Dropoff", "pick TripStatusPicker Completed", "answer Yes", "pick TripStatusPicker Arrived at Dropoff");
         app.Do("pick TripStatusPicker Pending");
 
-        Assert.Equal(0, (int)app.Trip(1002)["Status"]!);
+        Assert.Equal(new[] { 3, 4, 3, 5, 6, 5, 0 }, Statuses(app, 1001));
     }
 
     [Fact]

@@ -23,6 +23,16 @@ public class TripListTests
     }
 
     [Fact]
+    public void UnassignedTripUnderWayShowsItsStatus()
+    {
+        using var app = Harness.LoggedIn(seed => seed["Trips"]![4]!["Status"] = 2);
+
+        app.Do("tap menu", "tap Unassigned Trips");
+
+        Assert.Matches(@"TAYLOR GREEN\s+\[Label\] IN PROGRESS", app.Screen);
+    }
+
+    [Fact]
     public void ToolbarRefreshFetchesTheListAgain()
     {
         using var app = Harness.LoggedIn();
