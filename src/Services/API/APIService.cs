@@ -308,11 +308,15 @@ namespace fenrator.Services.API
 						var untypedEntity = ParseResponseSingleUnabstracted(strResponse);
 						// int and bool are converted from the Result text, as in GetSingleAsync;
 						// text that does not convert leaves the default.
-						if (typeof(T) == typeof(int) || typeof(T) == typeof(Boolean))
+						if (typeof(T) == typeof(int))
 						{
 							int.TryParse(untypedEntity as string, out var number);
+							entity = (T)(object)number;
+						}
+						else if (typeof(T) == typeof(Boolean))
+						{
 							Boolean.TryParse(untypedEntity as string, out var flag);
-							entity = typeof(T) == typeof(int) ? (T)(object)number : (T)(object)flag;
+							entity = (T)(object)flag;
 						}
 						else
 						{
