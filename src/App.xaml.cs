@@ -142,9 +142,7 @@ public partial class App
         {
             // The token is read fresh on each access, so signing in or out takes effect without
             // restarting the app.
-            StorageService setting = new();
-            string tmpToken = setting.GetStringSetting(CodeSettingKey.AuthCodeKey);
-            return !string.IsNullOrEmpty(tmpToken);
+            return !string.IsNullOrEmpty(new StorageService().GetStringSetting(CodeSettingKey.AuthCodeKey));
         }
     }
 

@@ -49,7 +49,7 @@ public partial class ArrivedAtLocationPopup : Popup
             // The on-board question is asked only for pickups when the company allows en route,
             // after this popup has closed.
             if (company.AllowEnRoute && locationInfo.IsPickup)
-                await _Extensions.ShowPopupAsync(new PassengerOnBoardPopup(locationInfo, company.AllowNoShow));
+                await AppExtensions.ShowPopupAsync(new PassengerOnBoardPopup(locationInfo, company.AllowNoShow));
         }
         catch (Exception ex) when (ex.LogAndCatch()) { }
     }

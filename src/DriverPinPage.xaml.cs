@@ -425,7 +425,7 @@ namespace fenrator
                 storageService.SetProperty("CanDispatchTrips", (!result.IsFailure && result.Value.CanDispatchTrips).ToString());
 
                 storageService.SetProperty(AppSettingKey.StoredDriverPin, DriverPinEntry.Text);
-                storageService.SetProperty(AppSettingKey.StoredDriverPinHash, deviceService.Encrypt(DriverPinEntry.Text, DateTime.Today.ToShortDateString()));
+                storageService.SetProperty(AppSettingKey.StoredDriverPinHash, deviceService.Hash(DriverPinEntry.Text, DateTime.Today.ToShortDateString()));
 
                 storageService.DropAllTrips();
 

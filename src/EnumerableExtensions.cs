@@ -45,7 +45,7 @@ public static class EnumerableExtensions
 
         // Float division rounds the chunk count up: 10 items at size 3 give 4 chunks, the last
         // holding one item.
-        for (int i = 0; i < (float)count / (float)size; i++)
+        for (int i = 0; i < (float)count / size; i++)
         {
             yield return array.Skip(i * size).Take(size);
         }

@@ -74,7 +74,7 @@ namespace fenrator
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironmentOnUnhandledException;
 
             // Set up custom notification channels for background service and trip updates
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var backgroundNotificationChannel = new NotificationChannel(
     BACKGROUND_CHANNEL, "Background Notifications", NotificationImportance.Default);
@@ -84,7 +84,7 @@ namespace fenrator
                     return;
                 backgroundNotificationManager.CreateNotificationChannel(backgroundNotificationChannel);
                 var tripUpdateNotificationChannel = new NotificationChannel(TRIPUPDATE_CHANNEL, "Trip Update Notifications", NotificationImportance.Default);
-                backgroundNotificationManager.CreateNotificationChannel(tripUpdateNotificationChannel); ;
+                backgroundNotificationManager.CreateNotificationChannel(tripUpdateNotificationChannel);
             }
         }
 

@@ -280,7 +280,7 @@ namespace fenrator
 
         private void OnTapGestureRecognizerTapped(object sender, TappedEventArgs args)
         {
-            _Extensions.ShowPopupAsync(new DebugInfoAlertPopup(new DebugInfoAlert { debugInfoItems = LogDetailHelper.GetTimerDebugInfo() }, true));
+            AppExtensions.ShowPopupAsync(new DebugInfoAlertPopup(new DebugInfoAlert { debugInfoItems = LogDetailHelper.GetTimerDebugInfo() }, true));
         }
 
         /// <summary>

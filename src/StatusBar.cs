@@ -69,7 +69,7 @@ namespace fenrator
                 var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, variance.ID, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 NotificationCompat.Builder builder;
-                if ((int)Build.VERSION.SdkInt >= 25)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.NMr1)
                 {
                     // Channel-based builder on API 25 and up; older versions use the channel-less
                     // constructor.
@@ -87,7 +87,7 @@ namespace fenrator
                 builder.SetAutoCancel(true);
                 builder.SetContentText(messageBody.ToString());
                 var title = Android.App.Application.Context.Resources.GetString(Resource.String.app_full_name);
-                if ((int)Build.VERSION.SdkInt < 25)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.NMr1)
                 {
                     builder.SetContentTitle(title);
                 }

@@ -59,7 +59,7 @@ namespace fenrator.BackgroundJobs
 
                 // Marks success once the sends have been started; StartSending only launches the
                 // send tasks, it does not wait for them to finish.
-                this._stateService.LastSuccessfullRun = System.DateTime.UtcNow;
+                this._stateService.LastSuccessfulRun = System.DateTime.UtcNow;
 
             }
             catch (Exception ex)

@@ -40,7 +40,7 @@ namespace fenrator.BackgroundJobs
 
                 // Timestamps are updated only when posting the position did not throw.
                 _stateService.LastSentPingTimestamp = DateTime.UtcNow;
-                _stateService.LastSuccessfullRun = DateTime.UtcNow;
+                _stateService.LastSuccessfulRun = DateTime.UtcNow;
             }
             catch (Exception ex)
             when (ex.LogAndCatch())

@@ -114,8 +114,6 @@ public class BackgroundUpdateTripListJob : Job
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        var mode = tripListMode;
-
                         // Replace all existing trips with the new list
                         App.TripListViewModel.UpdateTrips(newTripsList);
 
@@ -131,8 +129,8 @@ public class BackgroundUpdateTripListJob : Job
                             if (varianceAlert != null)
                             {
                                 // A variance alert of any type also means that it's a change.
-                                vm.IsChanged = vm.IsChanged || mode == _stateService.PreviousTripListMode;
-                                vm.IsNew = vm.IsNew || (mode == _stateService.PreviousTripListMode && varianceAlert.AddedTrip);
+                                vm.IsChanged = vm.IsChanged || tripListMode == _stateService.PreviousTripListMode;
+                                vm.IsNew = vm.IsNew || (tripListMode == _stateService.PreviousTripListMode && varianceAlert.AddedTrip);
                             }
                         }
 
@@ -263,7 +261,7 @@ public class BackgroundUpdateTripListJob : Job
                     // Set only on success. The dispose action also sets it, so the mode is
                     // recorded even after a failure.
                     _stateService.PreviousTripListMode = tripListMode;
-                    _stateService.LastSuccessfullRun = DateTime.UtcNow;
+                    _stateService.LastSuccessfulRun = DateTime.UtcNow;
                     await PopulateErrorListAsync();
                 }
             }
@@ -365,7 +363,6 @@ public class BackgroundUpdateTripListJob : Job
             }
         }
 
-        var mode = storageService.GetInt32Setting(AppSettingKey.TripListScreenModeKey);
         var isStopView = storageService.GetBooleanSetting("StopView");
         var addedTrips = incomingUpdates.Where(t1 => !localTrips.Any(t2 => t1.ID == t2.ID)).ToList();
         var removedTrips = localTrips.Where(t1 => !incomingUpdates.Any(t2 => t1.ID == t2.ID)).ToList();

@@ -168,10 +168,7 @@ namespace fenrator.Data
         /// </summary>
         public double GetLocalDBSizeKB()
         {
-            var info = new FileInfo(dbPath);
-            long fileSizeInBytes = info.Length;
-
-            return (double)fileSizeInBytes / 1024;
+            return (double)new FileInfo(dbPath).Length / 1024;
         }
 
         #endregion Common Methods
@@ -444,7 +441,7 @@ namespace fenrator.Data
         /// Loads trips with their related children through SQLiteNetExtensions; returns null, not
         /// an empty list, on failure.
         /// </summary>
-        public IEnumerable<Trip> GetTrips(TripCategory tripCateogry)
+        public IEnumerable<Trip> GetTrips(TripCategory tripCategory)
         {
             lock (dbConnectionLock)
             {
@@ -452,7 +449,7 @@ namespace fenrator.Data
                 try
                 {
                     connection = OpenDatabase();
-                    return connection.GetAllWithChildren<Trip>(t => t.Category == tripCateogry);
+                    return connection.GetAllWithChildren<Trip>(t => t.Category == tripCategory);
                 }
                 catch (Exception ex) when (ex.LogAndCatch())
                 {
@@ -465,7 +462,7 @@ namespace fenrator.Data
         /// <summary>
         /// Reads the row only, without children, unlike GetTrips.
         /// </summary>
-        public Trip? GetTrip(int TripId)
+        public Trip? GetTrip(int tripId)
         {
             lock (dbConnectionLock)
             {
@@ -473,7 +470,7 @@ namespace fenrator.Data
                 try
                 {
                     connection = OpenDatabase();
-                    return connection.Table<Trip>().Where(i => i.ID == TripId).FirstOrDefault();
+                    return connection.Table<Trip>().Where(i => i.ID == tripId).FirstOrDefault();
                 }
                 catch (Exception ex) when (ex.LogAndCatch())
                 {

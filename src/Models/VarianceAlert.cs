@@ -17,7 +17,7 @@ public class VarianceAlert
     /// </summary>
     public string? FromattedPickUpTime
     {
-        get { return _Extensions.To12HString(PickupTime); }
+        get { return AppExtensions.To12HString(PickupTime); }
     }
 
     public TimeSpan PickupTime { get; set; }

@@ -39,7 +39,7 @@ public class ChecklistOdometerSettings : IChecklistOdometerSettings
 		get { return storageService.GetBooleanSetting(RequireOdometerReadingSetting); }
 	}
 
-    public bool TripOdometerReaderRequired
+    public bool TripOdometerReadingRequired
     {
         get { return storageService.GetBooleanSetting(RequireTripOdometerReadingSetting); }
     }

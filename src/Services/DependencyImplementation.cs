@@ -55,7 +55,7 @@ public class DependencyImplementation : ITelephony
     {
         Intent intent = new Intent(Android.Provider.Settings.ActionDeviceInfoSettings);
         intent.AddFlags(ActivityFlags.NewTask);
-        Android.App.Application.Context.StartActivity(intent); ;
+        Android.App.Application.Context.StartActivity(intent);
     }
 
     /// <summary>
@@ -65,8 +65,6 @@ public class DependencyImplementation : ITelephony
     {
         // Returns null if the context or package info cannot be read.
         var context = Android.App.Application.Context?.ApplicationContext;
-        var version = context?.PackageManager?.GetPackageInfo(context.PackageName, 0)?.VersionName;
-
-        return version;
+        return context?.PackageManager?.GetPackageInfo(context.PackageName, 0)?.VersionName;
     }
 }

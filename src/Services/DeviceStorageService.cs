@@ -10,8 +10,7 @@ namespace fenrator.Services
         public double GetRemainingStorageSpaceKB()
         {
             // Measures free space on the data partition, where the app stores its data, in KB.
-            var usableSpace = (double)Android.OS.Environment.DataDirectory.UsableSpace / 1024;
-            return usableSpace;
+            return (double)Android.OS.Environment.DataDirectory.UsableSpace / 1024;
         }
     }
 }

@@ -7,7 +7,7 @@ public interface IChecklistOdometerSettings
 {
     bool AllowVehicleChecklist { get; }
     bool OdometerReadingRequired { get; }
-    bool TripOdometerReaderRequired { get; }
+    bool TripOdometerReadingRequired { get; }
     
     /// <summary>
     /// Whether a checklist is required depends on which stage is asked about, before or after

@@ -33,8 +33,8 @@ namespace fenrator.Services
                 throw new ArgumentNullException("properties");
             }
 
-            string unknown = "Unknown (Company not in storage)";
-            string companyCode = storageService.GetCompany()?.Code ?? unknown;
+            string unknownCompany = "Unknown (Company not in storage)";
+            string companyCode = storageService.GetCompany()?.Code ?? unknownCompany;
 
             var sb = new StringBuilder();
             if (message is not null)
@@ -48,15 +48,15 @@ namespace fenrator.Services
             properties.Add(companyCode);
 
             sb.AppendLine(@"Auth Token: {AuthToken}");
-            string authtoken = storageService.GetStringSetting(CodeSettingKey.AuthCodeKey) ?? "";
+            string authToken = storageService.GetStringSetting(CodeSettingKey.AuthCodeKey) ?? "";
             // Only tokens longer than seven characters are cut, keeping the first six plus "..."
             // (e.g. a 32-character token logs as 9 characters); shorter tokens are logged in full.
-            if (!string.IsNullOrEmpty(authtoken) && authtoken.Length > 7)
+            if (!string.IsNullOrEmpty(authToken) && authToken.Length > 7)
             {
-                authtoken = authtoken.Substring(0, 6) + "...";
+                authToken = authToken.Substring(0, 6) + "...";
             }
 
-            properties.Add(authtoken);
+            properties.Add(authToken);
 
             return sb.ToString();
         }
@@ -245,11 +245,11 @@ namespace fenrator.Services
             var deviceInfo = deviceService.GetDeviceInfo();
 
             // If deviceInfo is null then return generic text
-            var unknown = "Unknown (Company not in storage)";
-            var unknown2 = "Unknown (Driver not in storage)";
-            var unknown3 = "Unknown (Error getting device info)";
-            var requireLocation = storageService.GetCompany()?.RequireLocation.ToString() ?? unknown;
-            var driverName = storageService.GetDriver()?.FullName ?? unknown2;
+            var unknownCompany = "Unknown (Company not in storage)";
+            var unknownDriver = "Unknown (Driver not in storage)";
+            var unknownDevice = "Unknown (Error getting device info)";
+            var requireLocation = storageService.GetCompany()?.RequireLocation.ToString() ?? unknownCompany;
+            var driverName = storageService.GetDriver()?.FullName ?? unknownDriver;
 
             (PermissionStatus status, PermissionStatus backgroundStatus) permissions;
             if (completeSynchronously)
@@ -261,9 +261,9 @@ namespace fenrator.Services
                 permissions = await permissionHelper.GetLocationPermissionStatusAsync();
             }
 
-            var os = deviceInfo?.OSVersion ?? unknown3;
-            var model = deviceInfo?.Model ?? unknown3;
-            var deviceId = deviceInfo?.UniqueID ?? unknown3;
+            var os = deviceInfo?.OSVersion ?? unknownDevice;
+            var model = deviceInfo?.Model ?? unknownDevice;
+            var deviceId = deviceInfo?.UniqueID ?? unknownDevice;
 
             var sb = new StringBuilder();
             if (message != null)
@@ -319,17 +319,17 @@ namespace fenrator.Services
                 BackgroundUpdateTripListStateService updateTripListStateService =
                     DependencyService.Get<BackgroundUpdateTripListStateService>();
                 propertyValues.Add("Trip List Update Last Run: " + updateTripListStateService.LastAttemptedRun.ToString("hh:mm:ss tt"));
-                propertyValues.Add("Trip List Update Success: " + updateTripListStateService.LastSuccessfullRun.ToString("hh:mm:ss tt"));
+                propertyValues.Add("Trip List Update Success: " + updateTripListStateService.LastSuccessfulRun.ToString("hh:mm:ss tt"));
 
                 BackgroundOfflineDataSyncStateService backgroundOfflineDataSyncStateService =
                     DependencyService.Get<BackgroundOfflineDataSyncStateService>();
                 propertyValues.Add("Data Sync Last Run: " + backgroundOfflineDataSyncStateService.LastAttemptedRun.ToString("hh:mm:ss tt"));
-                propertyValues.Add("Data Sync Success: " + backgroundOfflineDataSyncStateService.LastSuccessfullRun.ToString("hh:mm:ss tt"));
+                propertyValues.Add("Data Sync Success: " + backgroundOfflineDataSyncStateService.LastSuccessfulRun.ToString("hh:mm:ss tt"));
 
                 BackgroundLocationStateService backgroundLocationStateService =
                     DependencyService.Get<BackgroundLocationStateService>();
                 propertyValues.Add("Location Ping Last Run: " + backgroundLocationStateService.LastAttemptedRun.ToString("hh:mm:ss tt"));
-                propertyValues.Add("Location Ping Success: " + backgroundLocationStateService.LastSuccessfullRun.ToString("hh:mm:ss tt"));
+                propertyValues.Add("Location Ping Success: " + backgroundLocationStateService.LastSuccessfulRun.ToString("hh:mm:ss tt"));
                 propertyValues.Add($"Last Location Lat: {backgroundLocationStateService.LastLocation?.Latitude}");
                 propertyValues.Add($"Last Location Long: {backgroundLocationStateService.LastLocation?.Longitude}");
 

@@ -232,10 +232,8 @@ namespace fenrator.Services
         /// </summary>
         private static string FixServiceUrl(string serviceUrl)
         {
-            var updatedUrl = serviceUrl;
-
             // Put the new URL together if not using new json service.
-            updatedUrl = updatedUrl.Replace("ServiceMobile.asmx", "ServiceMobileJson.asmx");
+            var updatedUrl = serviceUrl.Replace("ServiceMobile.asmx", "ServiceMobileJson.asmx");
             if (!updatedUrl.EndsWith("/"))
             {
                 updatedUrl += "/";

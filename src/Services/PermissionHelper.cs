@@ -62,14 +62,12 @@ public class PermissionHelper
 
     private async Task<PermissionStatus> CheckAndRequestLocationWhenInUsePermissionAsync()
     {
-        var result = await CheckAndRequestPermissionAsync<Permissions.LocationWhenInUse>(LocationRationale);
-        return result;
+        return await CheckAndRequestPermissionAsync<Permissions.LocationWhenInUse>(LocationRationale);
     }
 
     private async Task<PermissionStatus> CheckAndRequestLocationAlwaysPermissionAsync()
     {
-        var result = await CheckAndRequestPermissionAsync<Permissions.LocationAlways>(LocationRationale);
-        return result;
+        return await CheckAndRequestPermissionAsync<Permissions.LocationAlways>(LocationRationale);
     }
 
     private async Task<PermissionStatus> CheckAndRequestPermissionAsync<TPermission>(string rationale) where TPermission : Permissions.BasePermission, new()

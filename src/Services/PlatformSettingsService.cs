@@ -18,14 +18,13 @@ namespace fenrator.Services
         /// </summary>
         public bool? HasLocationAuthorization()
         {
-            // The variable holds the negation, so it is true when no rationale should be shown.
-            var shouldShowPermissionRationale = !ActivityCompat.ShouldShowRequestPermissionRationale(Platform.CurrentActivity, Android.Manifest.Permission.AccessCoarseLocation);
+            var noPermissionRationaleToShow = !ActivityCompat.ShouldShowRequestPermissionRationale(Platform.CurrentActivity, Android.Manifest.Permission.AccessCoarseLocation);
             if (ContextCompat.CheckSelfPermission(Platform.CurrentActivity, Android.Manifest.Permission.AccessCoarseLocation) == Android.Content.PM.Permission.Granted ||
                 ContextCompat.CheckSelfPermission(Platform.CurrentActivity, Android.Manifest.Permission.AccessFineLocation) == Android.Content.PM.Permission.Granted)
             {
                 return true;
             }
-            else if (!shouldShowPermissionRationale)
+            else if (!noPermissionRationaleToShow)
             {
                 return false;
             }

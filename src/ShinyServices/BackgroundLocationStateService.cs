@@ -41,7 +41,7 @@ class BackgroundLocationStateService : NotifyPropertyChanged
         set => Set(ref _lastAttemptedRun, value);
     }
 
-    public DateTime LastSuccessfullRun
+    public DateTime LastSuccessfulRun
     {
         get => _lastSuccessfulRun;
         set => Set(ref _lastSuccessfulRun, value);

@@ -40,7 +40,7 @@ class BackgroundOfflineDataSyncStateService : NotifyPropertyChanged
         set => Set(ref _lastAttemptedRun, value);
     }
 
-    public DateTime LastSuccessfullRun
+    public DateTime LastSuccessfulRun
     {
         get => _lastSuccessfulRun;
         set => Set(ref _lastSuccessfulRun, value);

@@ -30,7 +30,7 @@ public class BackgroundUpdateTripListStateService : NotifyPropertyChanged
         set => Set(ref _lastAttemptedRun, value);
     }
 
-    public DateTime LastSuccessfullRun
+    public DateTime LastSuccessfulRun
     {
         get => _lastSuccessfulRun;
         set => Set(ref _lastSuccessfulRun, value);

@@ -160,8 +160,7 @@ namespace fenrator.Services.API
 				{
 					// A non-success status is only written to the console. The caller gets
 					// default(T).
-					var strResponse1 = await response.Content.ReadAsStringAsync();
-					Console.WriteLine(strResponse1);
+					Console.WriteLine(await response.Content.ReadAsStringAsync());
 				}
 				return entity;
 			}
@@ -192,8 +191,8 @@ namespace fenrator.Services.API
 			try { jsonBody = JsonConvert.SerializeObject(body); } catch { }
 
 			List<T> entity = null;
-			bool firstResult = false;
-			bool secondResult = false;
+			bool firstResponseUsable = false;
+			bool reauthenticated = false;
 			using(var client = InitializeClient())
 			{
 				try
@@ -210,11 +209,11 @@ namespace fenrator.Services.API
 						// this fixed phrase. A status code alone cannot detect it.
 						if (responseAsString.Contains("an exception occurred that has caused the default value to be returned", StringComparison.InvariantCultureIgnoreCase))
 						{
-							secondResult = await ReauthenticateDriver();
+							reauthenticated = await ReauthenticateDriver();
 						}
 						else
 						{
-							firstResult = true;
+							firstResponseUsable = true;
 						}
 
 						if (typeof(T).Equals(typeof(string)))
@@ -226,14 +225,13 @@ namespace fenrator.Services.API
 							entity = ParseResponseList(responseAsString);
 						}
 					}
-					// firstResult means the first response was usable. secondResult means
-					// re-authentication worked, so the request is retried. If neither is set, the
-					// parsed (possibly null) list is returned.
-					if (firstResult)
+					// After re-authentication the request is retried. If the first response was not
+					// usable and re-authentication failed, the parsed (possibly null) list is returned.
+					if (firstResponseUsable)
 					{
 						return entity;
 					}
-					if (secondResult)
+					if (reauthenticated)
 					{
 						// A string body is parsed as JSON text; any other body, an ordinary object
 						// or a JObject, is converted with JObject.FromObject.
@@ -370,8 +368,8 @@ namespace fenrator.Services.API
 			}
 			catch { }
 			string body = outbound.Payload;
-			bool firstResult = false;
-			bool secondResult = false;
+			bool firstResponseUsable = false;
+			bool reauthenticated = false;
 			var endpointUri = ValidateEndpoint(endpoint);
 			if (outboundClient == null)
 			{
@@ -406,7 +404,7 @@ namespace fenrator.Services.API
 					{
 						// The record is reset to unsent before the retry, so that if the retry
 						// fails it is picked up again.
-						secondResult = await ReauthenticateDriver();
+						reauthenticated = await ReauthenticateDriver();
 						outbound.Sent = false;
 						outbound.Error = false;
 					}
@@ -415,13 +413,13 @@ namespace fenrator.Services.API
 						(string errorTitle, string error) = ParseResponseError(strResponse);
 						if (response.IsSuccessStatusCode && string.IsNullOrWhiteSpace(error))
 						{
-							firstResult = true;
+							firstResponseUsable = true;
 							outbound.Sent = true;
 							outbound.Error = false;
 						}
 						else
 						{
-							firstResult = true;
+							firstResponseUsable = true;
 							LogErrorIfExists(endpointUri, strResponse, body);
 							outbound.ErrorMessage = error;
 							outbound.ErrorTitle = errorTitle;
@@ -431,11 +429,11 @@ namespace fenrator.Services.API
 					}					
 				}
 				storageService.UpdateOutbound(outbound);
-				if (firstResult)
+				if (firstResponseUsable)
 				{
 					return true;
 				}
-				if (secondResult)
+				if (reauthenticated)
 				{
 					// The token is injected again because ReauthenticateDriver has just stored a
 					// new one.
@@ -1078,12 +1076,12 @@ namespace fenrator.Services.API
                 var storedDriverPin = storageService.GetStringSetting(AppSettingKey.StoredDriverPin);
                 // The stored hash is tied to today's date, so after midnight this check fails and
                 // the driver is logged out instead of being signed in again.
-                bool offline = deviceService.Encrypt(storedDriverPin, DateTime.Today.ToShortDateString()) == storedDriverPinHash;
+                bool storedPinHashMatches = deviceService.Hash(storedDriverPin, DateTime.Today.ToShortDateString()) == storedDriverPinHash;
 
                 var driver = storageService.GetDriver();
                 var deviceInfo = deviceService.GetDeviceInfo();
 
-                if (offline)
+                if (storedPinHashMatches)
                 {
                     var authdriver = new DriverPost()
                     {
@@ -1099,7 +1097,7 @@ namespace fenrator.Services.API
 
                     if (!string.IsNullOrEmpty(token))
                     {
-                        if (storageService.SetProperty(CodeSettingKey.AuthCodeKey, token.ToString()) >= 0)
+                        if (storageService.SetProperty(CodeSettingKey.AuthCodeKey, token) >= 0)
                         {
                             App.MobileDataService.SetAuthToken(token);
                             return true;

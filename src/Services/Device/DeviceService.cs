@@ -115,7 +115,7 @@ namespace fenrator.Services.Device
         /// encryption. The Base64 output is always 88 characters. The same input and salt always give
         /// the same result.
         /// </summary>
-        public string Encrypt(string clearText, string salt)
+        public string Hash(string clearText, string salt)
         {
             return Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(clearText), Encoding.UTF8.GetBytes(salt), 210000, HashAlgorithmName.SHA512, 64));
         }

@@ -191,10 +191,10 @@ namespace fenrator.Services.Navigation
                     // digit-only number passes through unchanged. For example, "5551234567" stays
                     // "5551234567". Only the first 10 or 11 matched digits are rewritten and any
                     // other characters are kept.
-                    var PhoneNumberForDB = deviceInfo.PhoneNumber.Length == 10 ?
+                    var phoneNumberForDB = deviceInfo.PhoneNumber.Length == 10 ?
                      Regex.Replace(deviceInfo.PhoneNumber, @"(\d\d\d)(\d\d\d)(\d\d\d\d)", "$1$2$3") : // 10 digit phone number
                      Regex.Replace(deviceInfo.PhoneNumber, @"(\d)(\d\d\d)(\d\d\d)(\d\d\d\d)", "$1$2$3$4"); // 11 digit phone number
-                    var driverListPost = new CompanyCodeWithPhoneNumPost() { companyCode = companyCode, mobileNum = PhoneNumberForDB };
+                    var driverListPost = new CompanyCodeWithPhoneNumPost() { companyCode = companyCode, mobileNum = phoneNumberForDB };
                     var driver = await Task.Run(() => apiDriverListService.GetSingleAsync(ApiEndPoint.GetDriverByMobileNum, driverListPost));
                     // When no driver matches, this falls through to the LoginMode pages and does
                     // not show an error.
@@ -207,14 +207,12 @@ namespace fenrator.Services.Navigation
 
             if (authedCompany.LoginMode == CompanyLoginModeValue.UseAlternateGrid)
             {
-                var page = SelectDriverPageAlternate.GetInstance();
                 // GetInstance returns a shared page, which fills its list again each time it is
                 // shown to stay current.
-                return page;
+                return SelectDriverPageAlternate.GetInstance();
             }
 
-            var parameterPage = SelectDriverPage.GetInstance();
-            return parameterPage;
+            return SelectDriverPage.GetInstance();
         }
 
         public void ShowMenuItems()

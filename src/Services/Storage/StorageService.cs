@@ -84,16 +84,16 @@ public class StorageService : IStorageService
                 App.Database?.DeleteSetting(authCodeSetting);
             }
 
-            var autoRefreshSetting = GetSetting(AppSettingKey.AutoRefreshIntervalKey);
-            if (autoRefreshSetting != null)
-            {
-                App.Database?.DeleteSetting(autoRefreshSetting);
-            }
-
-            var autoRefreshIntervalSetting = GetSetting(AppSettingKey.AutoRefreshKey);
+            var autoRefreshIntervalSetting = GetSetting(AppSettingKey.AutoRefreshIntervalKey);
             if (autoRefreshIntervalSetting != null)
             {
                 App.Database?.DeleteSetting(autoRefreshIntervalSetting);
+            }
+
+            var autoRefreshSetting = GetSetting(AppSettingKey.AutoRefreshKey);
+            if (autoRefreshSetting != null)
+            {
+                App.Database?.DeleteSetting(autoRefreshSetting);
             }
 
             var checklistCacheSetting = GetSetting(CodeSettingKey.ChecklistCacheKey);
@@ -337,9 +337,9 @@ public class StorageService : IStorageService
         {
             // Seeds defaults on every call, overwriting values already stored for these keys.
             SetProperty(AppSettingKey.TestConnectionIntervalKey, "10");
-            SetProperty(AppSettingKey.LocationPostTimeoutKey, 25.ToString());
-            SetProperty(AppSettingKey.GeoLocationAccuracyKey, 0.ToString());
-            SetProperty(AppSettingKey.AutoRefreshIntervalKey, 30.ToString());
+            SetProperty(AppSettingKey.LocationPostTimeoutKey, "25");
+            SetProperty(AppSettingKey.GeoLocationAccuracyKey, "0");
+            SetProperty(AppSettingKey.AutoRefreshIntervalKey, "30");
             SetProperty(AppSettingKey.AutoRefreshKey, "true");
             SetProperty(AppSettingKey.MuteNotificationKey, "false");
             // Setting this key also raises TripCategoryChanged through SetProperty.

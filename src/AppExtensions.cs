@@ -7,7 +7,7 @@ namespace fenrator;
 /// <summary>
 /// Extensions used across the app: showing popups, time and text formatting, and location checks.
 /// </summary>
-public static class _Extensions
+public static class AppExtensions
 {
     /// <summary>
     /// Shows the popup over the page on screen (the topmost modal page, if any) and completes when
