@@ -34,7 +34,7 @@ public partial class SelectCompanyPage : ContentPage
             // Update the nav item active state
             Models.MessageCenterArg msgArg = new()
             {
-                Screen = Models.NavScreen.NavScreenOne,
+                Screen = Models.NavScreen.SelectCompany,
                 IsEnabled = false,
             };
             navigationService.ToggleNavItemActive(msgArg);

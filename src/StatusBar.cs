@@ -45,14 +45,14 @@ namespace fenrator
                 var messageBody = new StringBuilder();
                 if (variance.AddedTrip)
                 {
-                    messageBody.Append($"Trip with {variance.FromattedPickUpTime} pickup added!");
+                    messageBody.Append($"Trip with {variance.FormattedPickUpTime} pickup added!");
                 }
                 else if(variance.RemovedTrip){
-                    messageBody.Append($"Your {variance.FromattedPickUpTime} pickup has been removed!");
+                    messageBody.Append($"Your {variance.FormattedPickUpTime} pickup has been removed!");
                 }
                 else
                 {
-                    messageBody.Append($"Your {variance.FromattedPickUpTime} pickup has changed!");
+                    messageBody.Append($"Your {variance.FormattedPickUpTime} pickup has changed!");
                 }
 
                 var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));

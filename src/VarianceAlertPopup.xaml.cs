@@ -19,10 +19,10 @@ public partial class VarianceAlertPopup : Popup
         Color = Color.FromRgba(0, 0, 0, isFirstPopup ? 75 : 0);
 
         MessageLabel.Text = varianceAlert.AddedTrip
-            ? $"Trip with {varianceAlert.FromattedPickUpTime} pickup added!"
+            ? $"Trip with {varianceAlert.FormattedPickUpTime} pickup added!"
             : varianceAlert.RemovedTrip
-                ? $"Your {varianceAlert.FromattedPickUpTime} pickup has been removed!"
-                : $"Your {varianceAlert.FromattedPickUpTime} pickup has changed!";
+                ? $"Your {varianceAlert.FormattedPickUpTime} pickup has been removed!"
+                : $"Your {varianceAlert.FormattedPickUpTime} pickup has changed!";
         // A removed trip has nothing to open.
         ViewButton.IsVisible = !varianceAlert.RemovedTrip;
 

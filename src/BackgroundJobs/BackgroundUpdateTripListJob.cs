@@ -417,11 +417,11 @@ public class BackgroundUpdateTripListJob : Job
             {
                 // DateTime.Parse throws on a pickup text it cannot parse, which aborts the run
                 // through the catch in Run.
-                alerts = alerts.OrderBy(x => DateTime.Parse(x.FromattedPickUpTime)).ThenByDescending(x => x.ID).ToList();
+                alerts = alerts.OrderBy(x => DateTime.Parse(x.FormattedPickUpTime)).ThenByDescending(x => x.ID).ToList();
             }
             else
             {
-                alerts = alerts.OrderBy(x => DateTime.Parse(x.FromattedPickUpTime)).ToList();
+                alerts = alerts.OrderBy(x => DateTime.Parse(x.FormattedPickUpTime)).ToList();
             }
 
             // Reversed after the ascending sort, so the latest pickup comes first.

@@ -103,7 +103,7 @@ public class Geocode
 
     internal static float ConvertKMToMiles(float kilometers)
     {
-        return (float)(kilometers / KMMilesConversionFactor);
+        return kilometers / KMMilesConversionFactor;
     }
 
     internal static double ConvertMilesToKM(double miles)

@@ -5,7 +5,7 @@ namespace fenrator.Models;
 /// </summary>
 public static class NavScreen
 {
-    public const int NavScreenOne = -1;
+    public const int SelectCompany = -1;
 }
 
 public static class ParentPage

@@ -488,13 +488,12 @@ public partial class Trip : ObservableObject
 
     /// <summary>
     /// Finished trips (Completed, NoShow, or with the completed flag set) are always excluded. With
-    /// stop view on, trips with a positive ID and a status whose numeric value is above 3 are
-    /// excluded as well.
+    /// stop view on, trips with a positive ID and a status past PickupArrived are excluded as well.
     /// </summary>
     public bool ExcludeFromDifferences(bool stopViewEnabled)
     {
         return Status == TripStatus.Completed || Status == TripStatus.NoShow || CompletedStatusHit ||
-               (stopViewEnabled && ID > 0 && (int)Status > 3);
+               (stopViewEnabled && ID > 0 && Status > TripStatus.PickupArrived);
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ public class VarianceAlert
     /// <summary>
     /// Computed from PickupTime on every read, so it has no setter.
     /// </summary>
-    public string? FromattedPickUpTime
+    public string? FormattedPickUpTime
     {
         get { return AppExtensions.To12HString(PickupTime); }
     }

@@ -36,8 +36,8 @@ namespace fenrator.Utilities
         public IDisposable EnterIfFirst()
         {
             // When TrySet fails, this returns null, and there is no Leave to pair with it.
-            var previousValue = counter.TrySet(1, 0);
-            if (previousValue == false)
+            var entered = counter.TrySet(1, 0);
+            if (!entered)
             {
                 return null;
             }

@@ -164,9 +164,7 @@ public static class Util
 
     public static double GetRadiansFromDegrees(double degrees)
     {
-        var radians = degrees * (Math.PI / 180);
-
-        return radians;
+        return degrees * (Math.PI / 180);
     }
 
     /// <summary>

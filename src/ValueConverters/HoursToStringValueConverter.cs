@@ -13,9 +13,8 @@ namespace fenrator.ValueConverters
             {
                 return minusTime;
             }
-            else if (value is double)
+            else if (value is double hours)
             {
-                var hours = (double)value;
                 if (hours < 0)
                 {
                     return minusTime;
