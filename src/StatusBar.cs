@@ -73,7 +73,7 @@ namespace fenrator
                 {
                     // Channel-based builder on API 25 and up; older versions use the channel-less
                     // constructor.
-                    builder = new NotificationCompat.Builder(Activity, "com.sytevex.routingbox.mobile.tripupdates");
+                    builder = new NotificationCompat.Builder(Activity, MainActivity.TRIPUPDATE_CHANNEL);
                 }
                 else
                 {
