@@ -16,7 +16,7 @@ public partial class ChecklistPage : ContentPage
     private ObservableCollection<ChecklistEntry> checklistEntries;
     private readonly VehicleChecklistType? vehicleChecklistType;
     readonly NavigationService navigationService;
-    private readonly bool requireTripOdometer;
+    private readonly bool requireOdometerReading;
     readonly StorageService storageService;
     private bool odometerComplete;
 
@@ -35,10 +35,10 @@ public partial class ChecklistPage : ContentPage
             storageService = new StorageService();
 
             this.vehicleChecklistType = vehicleChecklistType;
-            requireTripOdometer = storageService.GetBooleanSetting("RequireOdometerReading");
+            requireOdometerReading = storageService.GetBooleanSetting("RequireOdometerReading");
             var screen = new MessageCenterArg()
             {
-                Screen = 4,
+                Screen = (int)NavigationItemType.Checklist,
                 IsEnabled = true
             };
             navigationService.ToggleNavItemActive(screen);
@@ -129,18 +129,18 @@ public partial class ChecklistPage : ContentPage
             // odometerComplete is set only by the "OdometerComplete" message from
             // OdometerEntryPage, so the reading has to be entered on that page and not just read
             // from storage.
-            if (requireTripOdometer && odometerComplete == false)
+            if (requireOdometerReading && odometerComplete == false)
             {
                 await DisplayAlert("Error", "Please enter an odometer reading", "OK");
                 return;
             }
 
-            var requireDriverSig = storageService.GetBooleanSetting("RequireChecklistSignature");
-            var requireSignoff = storageService.GetBooleanSetting("AllowDriverSignature");
+            var requireChecklistSignature = storageService.GetBooleanSetting("RequireChecklistSignature");
+            var allowDriverSignature = storageService.GetBooleanSetting("AllowDriverSignature");
 
             List<ChecklistResponse>? checklistResponse = null;
 
-            TripSignaturePage? tripSignaturePagePage = null;
+            TripSignaturePage? tripSignaturePage = null;
 
             // For None or any other type, checklistResponse stays null and no signature page is
             // made. The app navigates back and the null list is passed on, where the Count check
@@ -151,37 +151,37 @@ public partial class ChecklistPage : ContentPage
                 // for post-assignment.
                 checklistResponse = CreateChecklistResponse(checklistEntries, 0);
 
-                if (requireSignoff)
+                if (allowDriverSignature)
                 {
-                    tripSignaturePagePage = new TripSignaturePage(SignatureType.PreAssignment, TripListAndDetailPage.GetInstance(false));
+                    tripSignaturePage = new TripSignaturePage(SignatureType.PreAssignment, TripListAndDetailPage.GetInstance(false));
                 }
             }
             else if (vehicleChecklistType == VehicleChecklistType.PostAssignment)
             {
                 checklistResponse = CreateChecklistResponse(checklistEntries, 1);
 
-                if (requireSignoff)
+                if (allowDriverSignature)
                 {
-                    tripSignaturePagePage = new TripSignaturePage(SignatureType.PostAssignment, TripListAndDetailPage.GetInstance(false));
+                    tripSignaturePage = new TripSignaturePage(SignatureType.PostAssignment, TripListAndDetailPage.GetInstance(false));
                 }
             }
 
-            if (tripSignaturePagePage is not null)
+            if (tripSignaturePage is not null)
             {
-                if (requireDriverSig)
+                if (requireChecklistSignature)
                 {
                     // Sending is tied to the modal closing, so a driver who leaves without signing
                     // never queues the checklist or the odometer reading.
-                    tripSignaturePagePage.Disappearing += (_, _) =>
+                    tripSignaturePage.Disappearing += (_, _) =>
                     {
-                        if (tripSignaturePagePage.DriverSignatureSubmitted)
+                        if (tripSignaturePage.DriverSignatureSubmitted)
                         {
                             SendChecklistData(checklistResponse!);
                         }
                     };
                 }
 
-                await Navigation.PushModalAsync(tripSignaturePagePage);
+                await Navigation.PushModalAsync(tripSignaturePage);
             }
             else
             {
@@ -191,7 +191,7 @@ public partial class ChecklistPage : ContentPage
             // When a driver signature is required and a signature page is shown, sending is left to
             // its Disappearing handler, which sends only if a signature was submitted. Otherwise the
             // data is queued here, after the modal push or navigation has already been started.
-            if (requireDriverSig is false || tripSignaturePagePage is null)
+            if (requireChecklistSignature is false || tripSignaturePage is null)
             {
                 SendChecklistData(checklistResponse!);
             }

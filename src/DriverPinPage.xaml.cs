@@ -417,31 +417,31 @@ namespace fenrator
 
                 App.MobileDataService.SetAuthToken(authCode);
                 // Check if currently set ui dispatch permission and update local setting accordingly.
-                var result = await Task.Run(() =>
+                var permissions = await Task.Run(() =>
                 {
                     return App.MobileDataService.GetDriverPermissions();
                 });
 
-                storageService.SetProperty("CanDispatchTrips", (!result.IsFailure && result.Value.CanDispatchTrips).ToString());
+                storageService.SetProperty("CanDispatchTrips", (!permissions.IsFailure && permissions.Value.CanDispatchTrips).ToString());
 
                 storageService.SetProperty(AppSettingKey.StoredDriverPin, DriverPinEntry.Text);
                 storageService.SetProperty(AppSettingKey.StoredDriverPinHash, deviceService.Hash(DriverPinEntry.Text, DateTime.Today.ToShortDateString()));
 
                 storageService.DropAllTrips();
 
-                var result1 = await LoginDriver(authCode, storageService, navigationService);
-                if (result1 != LoginStatus.Success)
+                var loginStatus = await LoginDriver(authCode, storageService, navigationService);
+                if (loginStatus != LoginStatus.Success)
                 {
-                    string result1Text = string.Empty;
-                    if (result1 == LoginStatus.AuthenticationFailure)
+                    string loginErrorText = string.Empty;
+                    if (loginStatus == LoginStatus.AuthenticationFailure)
                     {
-                        result1Text = "The PIN you entered is incorrect.";
+                        loginErrorText = "The PIN you entered is incorrect.";
                     }
-                    else if (result1 == LoginStatus.LocationRequired)
+                    else if (loginStatus == LoginStatus.LocationRequired)
                     {
-                        result1Text = "Location access is required, please set location access to always allow in the permissions for the app.";
+                        loginErrorText = "Location access is required, please set location access to always allow in the permissions for the app.";
                     }
-                    HelpLabel.Text = result1Text;
+                    HelpLabel.Text = loginErrorText;
                     DriverPinEntry.Text = "";
 
                     LoginButton.IsEnabled = true;

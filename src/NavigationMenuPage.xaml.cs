@@ -47,7 +47,7 @@ namespace fenrator
         public NavigationMenuPage()
         {
             InitializeComponent();
-            MenuListView.ItemTemplate = new DataTemplate(new dt { parentValues = new object[] { this } }.LoadDataTemplate);
+            MenuListView.ItemTemplate = new DataTemplate(new MenuItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
             viewModel = new NavigationMenuViewModel(App.Current.Company?.Code);
             BindingContext = viewModel;
 
@@ -426,9 +426,9 @@ namespace fenrator
             ContentPage page;
             if (!string.IsNullOrEmpty(App.Current.Company?.Code))
             {
-                // LoginMode 1 picks the alternate driver-selection page; any other value uses the
-                // standard one.
-                if (App.Current.Company?.LoginMode == 1)
+                // The alternate-grid login mode picks the alternate driver-selection page; any other
+                // value uses the standard one.
+                if (App.Current.Company?.LoginMode == CompanyLoginModeValue.UseAlternateGrid)
                 {
                     page = SelectDriverPageAlternate.GetInstance();
                 }
@@ -519,8 +519,8 @@ namespace fenrator
                 {
                     Style = SKPaintStyle.Fill,
                     Color = Connectivity.NetworkAccess == NetworkAccess.Internet
-                        ? Colors.StoplightOn.ToSKColor()
-                        : Colors.StoplightOff.ToSKColor()
+                        ? Colors.StopLightOn.ToSKColor()
+                        : Colors.StopLightOff.ToSKColor()
                 };
 
                 if (Microsoft.Maui.Devices.DeviceInfo.Idiom == Microsoft.Maui.Devices.DeviceIdiom.Phone)
@@ -595,9 +595,9 @@ namespace fenrator
                     isReachable = await apiConnectionService.IsEndpointReachable(ApiEndPoint.TestConnection);
                 }
 
-                Color newColor = isReachable ? Colors.StoplightOn : Colors.StoplightOff;
+                Color newColor = isReachable ? Colors.StopLightOn : Colors.StopLightOff;
 
-                // Compares references; StoplightOn and StoplightOff are the only values ever
+                // Compares references; StopLightOn and StopLightOff are the only values ever
                 // assigned after the initial colour, so a change of state gives a different
                 // reference.
                 if ((object)currentColor != newColor)
@@ -684,40 +684,38 @@ namespace fenrator
                 }
                 else if (item.Type == NavigationItemType.MyTripsToday)
                 {
-                    // Screen modes: 0 today, 1 will call, 2 unassigned today, 3 my trips tomorrow,
-                    // 4 dispatch today, 5 dispatch tomorrow. Only today's list shows the pending
-                    // start-of-shift warning.
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 0.ToString());
+                    // Only today's list shows the pending start-of-shift warning.
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.AssignedToday).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = preChecklistPending;
                     success = true;
                 }
                 else if (item.Type == NavigationItemType.MyTripsTomorrow)
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 3.ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.AssignedTomorrow).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = false;
                     success = true;
                 }
                 else if (item.Type == NavigationItemType.UnassignedToday)
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 2.ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.UnassignedToday).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = false;
                     success = true;
                 }
                 else if (item.Type == NavigationItemType.UnassignedWillCall)
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 1.ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.WillCallToday).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = false;
                     success = true;
                 }
                 else if (item.Type == NavigationItemType.DispatchToday)
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 4.ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.DispatchToday).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = false;
                     success = true;
                 }
                 else if (item.Type == NavigationItemType.DispatchTomorrow)
                 {
-                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, 5.ToString());
+                    storageService.SetProperty(AppSettingKey.TripListScreenModeKey, ((int)TripCategory.DispatchTomorrow).ToString());
                     App.TripListViewModel.IsChecklistWarningVisible = false;
                     success = true;
                 }

@@ -59,7 +59,7 @@ public partial class OdometerEntryPage : ContentPage
             }
 
             this.OdometerEntry.Text = odometer.ToString();
-            this.SubmitButton.Clicked += this.Button_Clicked;
+            this.SubmitButton.Clicked += this.OnSubmitButtonClicked;
         }
         catch (Exception ex) when (ExceptionFilterUtility.LogAndCatch(ex))
         {
@@ -98,7 +98,7 @@ public partial class OdometerEntryPage : ContentPage
     /// filter, and the finally block re-enables the button even after a validation alert or an
     /// exception.
     /// </summary>
-    private async void Button_Clicked(object sender, EventArgs e)
+    private async void OnSubmitButtonClicked(object sender, EventArgs e)
     {
         try
         {
@@ -124,8 +124,6 @@ public partial class OdometerEntryPage : ContentPage
                 this.odometerStart =
                     this.storageService.GetDecimalSetting(DriverInfoKey.VehicleOdometerStart);
             }
-
-            decimal.TryParse(this.OdometerEntry.Text, out var nval);
 
             // The lower bound is inclusive: a reading equal to the start is accepted.
             if (odometer < this.odometerStart)
@@ -157,14 +155,14 @@ public partial class OdometerEntryPage : ContentPage
             {
                 this.storageService.AddOutbound(
                     ApiEndPoint.SetTripOdometerReading,
-                    new TripOdometerReadingPost(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), nval, this.tripId, this.stopType.ToStopTypeChar()));
+                    new TripOdometerReadingPost(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), odometer, this.tripId, this.stopType.ToStopTypeChar()));
             }
 
             // Stored in invariant culture so a later read does not depend on the device's decimal
             // separator.
             this.storageService.SetProperty(
                 DriverInfoKey.VehicleOdometer,
-                nval.ToString(CultureInfo.InvariantCulture));
+                odometer.ToString(CultureInfo.InvariantCulture));
             // Subscribers receive the raw entry text, not the parsed value.
             MessagingCenter.Send(this, "OdometerChange", this.OdometerEntry.Text);
             await this.Navigation.PopModalAsync();

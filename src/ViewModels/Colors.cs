@@ -20,8 +20,8 @@ public static class Colors
     public static Color Color19 => Get(nameof(Color19));
     public static Color Color21 => Get(nameof(Color21));
     public static Color Color22 => Get(nameof(Color22));
-    public static Color StoplightOn => Get("StopLightOn");
-    public static Color StoplightOff => Get("StopLightOff");
+    public static Color StopLightOn => Get(nameof(StopLightOn));
+    public static Color StopLightOff => Get(nameof(StopLightOff));
 
     private static Color Get(string key) => (Color)Application.Current!.Resources[key];
 }

@@ -13,12 +13,6 @@ namespace fenrator.ViewModels
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Threading.Tasks;
-    using Microsoft.ApplicationInsights.DataContracts;
-
-    using fenrator.Models;
-    using fenrator.Services;
-
-    using Serilog;
 
     public partial class SelectAssignmentViewModel : ViewModelBase
     {

@@ -8,7 +8,7 @@ namespace fenrator {
 
     public partial class NavigationMenuPage : ContentPage {
 
-        private sealed partial class dt {
+        private sealed partial class MenuItemTemplate {
             internal object[] parentValues;
 
             internal object LoadDataTemplate() {
