@@ -163,7 +163,7 @@ public partial class TripListAndDetailPage : ContentPage
     {
         base.OnBindingContextChanged();
 
-        if ((BindingContext as TripListAndDetailViewModel) is TripListAndDetailViewModel vm)
+        if (BindingContext is TripListAndDetailViewModel vm)
         {
             // can't do this in C# only XAML, issa work-around; removed first so a second call
             // does not attach it twice

@@ -26,14 +26,14 @@ public partial class TripListView : ContentView
 
             storageService = new StorageService();
 
-            NavigationService NavigationService = new();
-            NavigationService.ToggleNavControls(true);
-            MessageCenterArg MessageCenterArg = new()
+            NavigationService navigationService = new();
+            navigationService.ToggleNavControls(true);
+            MessageCenterArg messageCenterArg = new()
             {
                 Screen = storageService.GetInt32Setting(AppSettingKey.TripListScreenModeKey),
                 IsEnabled = true,
             };
-            NavigationService.ToggleNavItemActive(MessageCenterArg);
+            navigationService.ToggleNavItemActive(messageCenterArg);
 
             // The binding uses the shared view model held by App, so list state outlives this
             // view.

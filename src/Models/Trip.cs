@@ -44,7 +44,7 @@ public partial class Trip : ObservableObject
     private string modeName;
     private string needs;
     private string notes;
-    private (string ttsKey, string phoneNumber)[] phoneNumbersByType;
+    private (string phoneNumberType, string phoneNumber)[] phoneNumbersByType;
     private string pickupAddress;
     private string pickupAddressName;
     private bool pickupArrivedStatusHit;
@@ -277,7 +277,7 @@ public partial class Trip : ObservableObject
     }
 
     [TextBlob(nameof(PhoneNumbersByTypeBlobbed))]
-    public (string ttsKey, string phoneNumber)[] PhoneNumbersByType
+    public (string phoneNumberType, string phoneNumber)[] PhoneNumbersByType
     {
         get => phoneNumbersByType;
         set => SetField(ref phoneNumbersByType, value);
@@ -290,7 +290,7 @@ public partial class Trip : ObservableObject
     public string PhoneNumbersByTypeBlobbed
     {
         get => JsonConvert.SerializeObject(PhoneNumbersByType);
-        set => PhoneNumbersByType = value == null ? null : JsonConvert.DeserializeObject<(string ttsKey, string phoneNumber)[]>(value);
+        set => PhoneNumbersByType = value == null ? null : JsonConvert.DeserializeObject<(string phoneNumberType, string phoneNumber)[]>(value);
     }
 
     public string PickupAddress
@@ -497,8 +497,8 @@ public partial class Trip : ObservableObject
     }
 
     /// <summary>
-    /// "this" is reported as the old value (valA) and the argument as the new value (valB). A null
-    /// argument gives an empty list.
+    /// "this" is reported as the old value and the argument as the new value. A null argument gives
+    /// an empty list.
     /// </summary>
     public IEnumerable<Variance> GetDifferences(Trip other)
     {
@@ -550,7 +550,7 @@ public partial class Trip : ObservableObject
 
         if (ValuesAreDifferent(oldValue, newValue))
         {
-            differences.Add(new Variance { order = order, Prop = propertyName, valA = oldValue, valB = newValue });
+            differences.Add(new Variance { order = order, Prop = propertyName, OldValue = oldValue, NewValue = newValue });
         }
     }
 

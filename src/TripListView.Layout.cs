@@ -21,7 +21,7 @@ public partial class TripListView : ContentView
 
         var invertedBoolConverter = new InvertedBoolConverter();
         var singleLoadTemplate = new DataTemplate(LoadDataTemplate);
-        var multiloadTemplate = new DataTemplate(new gg { root = this }.LoadDataTemplate);
+        var multiloadTemplate = new DataTemplate(new MultiloadItemTemplate { root = this }.LoadDataTemplate);
         var tripTemplateSelector = new TripListItemViewModelDataTemplateSelector
         {
             MultiloadTemplate = multiloadTemplate,

@@ -110,9 +110,6 @@ public partial class TripDetailsView
                         selectedTrip.PickupArrivedStatusHit = tripItemVM.Model.PickupArrivedStatusHit;
                         selectedTrip.DropOffArrivedStatusHit = tripItemVM.Model.DropOffArrivedStatusHit;
                         selectedTrip.CompletedStatusHit = tripItemVM.Model.CompletedStatusHit;
-                        selectedTrip.PickupArrivedStatusHit = tripItemVM.Model.PickupArrivedStatusHit;
-                        selectedTrip.PickupArrivedStatusHit = tripItemVM.Model.PickupArrivedStatusHit;
-                        selectedTrip.PickupArrivedStatusHit = tripItemVM.Model.PickupArrivedStatusHit;
                     }
                 }
 
@@ -191,10 +188,10 @@ public partial class TripDetailsView
                     }
                     else
                     {
-                        var back = await Application.Current.MainPage.DisplayAlert("Are you sure you have arrived?",
+                        var confirmed = await Application.Current.MainPage.DisplayAlert("Are you sure you have arrived?",
                             $"Your GPS does not match the location of {stopString}. Are you sure you have reached the {byPickupOrDropoffString} location?", "Yes", "No");
 
-                        if (!back)
+                        if (!confirmed)
                         {
                             ViewModel.SetSelectedTripStatus(selectedTrip.Status);
                             return;
@@ -223,7 +220,7 @@ public partial class TripDetailsView
                         // return value. This waits for that message and unsubscribes afterwards so
                         // a later open does not complete an old task.
                         TaskCompletionSource<object> tcs = new TaskCompletionSource<object>();
-                        MessagingCenter.Subscribe<MultiloadPage>(this, "MultiloadPageClosed", mlp =>
+                        MessagingCenter.Subscribe<MultiloadPage>(this, "MultiloadPageClosed", _ =>
                         {
                             tcs.SetResult(null);
                         });
@@ -237,7 +234,7 @@ public partial class TripDetailsView
                     // If nothing is selected, the picker is reset to the current status. The loop
                     // below still runs over the entries, so unselected trips can still be
                     // no-showed.
-                    tripCompleted = tripMultiloadInfos.TryFirst(tmi => tmi.Selected).HasValue;
+                    tripCompleted = tripMultiloadInfos.TryFirst(info => info.Selected).HasValue;
                     // A cancelled multiload page reverts the picker and stops. When the page was
                     // skipped for signatures, Cancelled is not checked.
                     if ((!showSignaturePage && multiloadPageVM.Cancelled) || !tripCompleted)
@@ -256,13 +253,13 @@ public partial class TripDetailsView
                 bool requireClientSignature = false;
                 bool requireDriverSignature = false;
 
-                foreach (var tmi in tripMultiloadInfos)
+                foreach (var tripMultiloadInfo in tripMultiloadInfos)
                 {
                     // Only the multiload path uses the remapped status. A single trip keeps the
                     // status picked, so a lone no-show at pickup stays No Show.
                     TripStatus updatedStatus = multiloadNextStatus ? updatedTripStatus : tripStatus;
-                    var trip = tmi.trip;
-                    var selected = tmi.Selected;
+                    var trip = tripMultiloadInfo.trip;
+                    var selected = tripMultiloadInfo.Selected;
 
                     // multiloaded trips that were not selected get set to NoShow status
                     if (company.AllowNoShow && updatedTripStatus == TripStatus.DropoffEnroute && !selected)

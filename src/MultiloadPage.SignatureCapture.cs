@@ -43,7 +43,7 @@ public partial class MultiloadPage : ContentPage
         // never both.
         if (clientOnlyMode)
             signaturePage.SignatureSubmitted += clientSignatureHandler;
-        else if (!clientOnlyMode)
+        else
             signaturePage.SignatureSubmitted += driverSignatureHandler;
 
         await Navigation.PushModalAsync(signaturePage);

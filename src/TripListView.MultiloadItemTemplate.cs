@@ -8,7 +8,7 @@ namespace fenrator
 {
     public partial class TripListView : ContentView
     {
-        private sealed partial class gg
+        private sealed partial class MultiloadItemTemplate
         {
             internal TripListView root;
 
