@@ -125,6 +125,9 @@ public partial class OdometerEntryPage : ContentPage
                     this.storageService.GetDecimalSetting(DriverInfoKey.VehicleOdometerStart);
             }
 
+            // Read again after the call, so the reading stored is the entry's text as submitted.
+            decimal.TryParse(this.OdometerEntry.Text, out var readingToStore);
+
             // The lower bound is inclusive: a reading equal to the start is accepted.
             if (odometer < this.odometerStart)
             {
@@ -155,14 +158,14 @@ public partial class OdometerEntryPage : ContentPage
             {
                 this.storageService.AddOutbound(
                     ApiEndPoint.SetTripOdometerReading,
-                    new TripOdometerReadingPost(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), odometer, this.tripId, this.stopType.ToStopTypeChar()));
+                    new TripOdometerReadingPost(this.storageService.GetStringSetting(CodeSettingKey.AuthCodeKey), readingToStore, this.tripId, this.stopType.ToStopTypeChar()));
             }
 
             // Stored in invariant culture so a later read does not depend on the device's decimal
             // separator.
             this.storageService.SetProperty(
                 DriverInfoKey.VehicleOdometer,
-                odometer.ToString(CultureInfo.InvariantCulture));
+                readingToStore.ToString(CultureInfo.InvariantCulture));
             // Subscribers receive the raw entry text, not the parsed value.
             MessagingCenter.Send(this, "OdometerChange", this.OdometerEntry.Text);
             await this.Navigation.PopModalAsync();
