@@ -175,13 +175,13 @@ public partial class PunchesViewModel : ViewModelBase
         // the last with no second time.
         for (var i = 0; i < punches.Length; i += 2)
         {
-            var punch1 = GetPunchTime(punches, i);
-            var punch2 = GetPunchTime(punches, i + 1);
+            var punchIn = GetPunchTime(punches, i);
+            var punchOut = GetPunchTime(punches, i + 1);
 
             // True for the last pair, whether it is closed or still open.
             var isCurrentPunch = i >= punches.Length - 2;
 
-            var punch = new PunchItemViewModel(punch1, punch2, isCurrentPunch);
+            var punch = new PunchItemViewModel(punchIn, punchOut, isCurrentPunch);
 
             Punches.Add(punch);
         }
